@@ -1,0 +1,30 @@
+using System.Linq;
+using UnityEngine;
+
+public class VoxelAssetInstance : MonoBehaviour
+{
+    [EditorButton]
+    public void RemovePhysics()
+    {
+        var colliders = gameObject.GetComponentsInChildren<Collider>();
+
+        foreach (var collider in colliders)
+        {
+            if (collider != null)
+            {
+                // Destroy takes effect at the end of the frame, so colliders still exist right
+                // after this loop.
+                Destroy(collider);
+            }
+        }
+    }
+
+    [EditorButton]
+    public void CountVertices()
+    {
+        // Throws if any MeshFilter has no shared mesh.
+        Debug.Log(GetComponentsInChildren<MeshFilter>().Sum(x => x.sharedMesh.vertexCount));
+    }
+    
+    public Bounds GetBounds() => Utilities.GetBounds(gameObject);
+}
