@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
+using Exterminator;
 
 /// <summary>
 /// Turns a byte grid into a merged-face mesh: visibility per cell, then greedy merging of faces,

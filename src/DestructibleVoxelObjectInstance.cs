@@ -1,12 +1,11 @@
 using Assets.Scripts.Core;
-using Cinemachine;
 using ModestTree;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Unity.Collections;
-using Unity.Mathematics;
 using UnityEngine;
+using Exterminator;
 
 /// <summary>
 /// Keeps a runtime copy of a voxel structure's grid and fractures; removals are queued into

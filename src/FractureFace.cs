@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using Exterminator;
 
 /// <summary>
 /// Values are single bits, so several sides can be combined into one byte mask.

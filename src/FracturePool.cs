@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
+using Assets.Scripts.Core;
 
 /// <summary>
 /// Pools fracture instances and pre-builds _perSizeCount random chunk meshes for every size from

@@ -3,6 +3,7 @@ using Unity.Collections;
 using Unity.Jobs;
 using UnityEngine;
 using UnityEngine.Rendering;
+using Exterminator;
 
 /// <summary>
 /// Builds a voxel mesh as a chain of jobs. Call TestGenerate0, complete the returned handle, then

@@ -5,10 +5,10 @@ using System.Linq;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Jobs;
-using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Debug = UnityEngine.Debug;
+using Exterminator;
 
 /// <summary>
 /// Builds greedy-meshed voxel meshes from a byte grid with x fastest, then y, then z; material id 0

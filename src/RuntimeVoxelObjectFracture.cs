@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Exterminator;
 
 /// <summary>
 /// Voxel count of one colour within a fracture, used for rubble.

@@ -1,7 +1,5 @@
 using System.Diagnostics;
-using ProceduralNoiseProject;
 using UnityEngine;
-using uScope;
 using Debug = UnityEngine.Debug;
 
 public static class VoxelObjectGenerator
