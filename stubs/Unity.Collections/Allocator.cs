@@ -1,0 +1,26 @@
+// Stand-in for Unity.Collections, written for this project; not Unity's code.
+
+namespace Unity.Collections
+{
+    /// <summary>
+    /// Lifetime hint for native containers. Here every container is backed by a managed array,
+    /// so the value is only checked for None, which cannot own memory.
+    /// </summary>
+    public enum Allocator
+    {
+        None = 0,
+        Temp = 1,
+        TempJob = 2,
+        Persistent = 3
+    }
+
+    /// <summary>
+    /// Whether a new NativeArray is zeroed. Managed arrays are always zeroed, so both options
+    /// give zeroed memory here.
+    /// </summary>
+    public enum NativeArrayOptions
+    {
+        UninitializedMemory = 0,
+        ClearMemory = 1
+    }
+}

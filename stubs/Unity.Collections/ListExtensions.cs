@@ -1,0 +1,29 @@
+// Stand-in for Unity.Collections, written for this project; not Unity's code.
+
+using System;
+using System.Collections.Generic;
+
+namespace Unity.Collections
+{
+    public static class ListExtensions
+    {
+        /// <summary>
+        /// Removes the item at index by moving the last item into its place, so it runs in
+        /// constant time but changes the order of the list.
+        /// </summary>
+        public static void RemoveAtSwapBack<T>(this List<T> list, int index)
+        {
+            if (list == null)
+            {
+                throw new ArgumentNullException(nameof(list));
+            }
+            if ((uint)index >= (uint)list.Count)
+            {
+                throw new ArgumentOutOfRangeException(nameof(index), "Index " + index + " is out of range of '" + list.Count + "' Count.");
+            }
+            int last = list.Count - 1;
+            list[index] = list[last];
+            list.RemoveAt(last);
+        }
+    }
+}

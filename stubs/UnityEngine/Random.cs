@@ -1,0 +1,136 @@
+// Stand-in for UnityEngine (Unity's math types), written for this project; not Unity's code.
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Random numbers from one shared System.Random (thread-safe through a lock). InitState(seed)
+    /// makes the sequence repeatable. Range(int, int) excludes max; Range(float, float) and value
+    /// include both ends.
+    /// </summary>
+    public static class Random
+    {
+        private static readonly object Gate = new object();
+        private static System.Random _random = new System.Random();
+
+        /// <summary>Restarts the generator with the given seed.</summary>
+        public static void InitState(int seed)
+        {
+            lock (Gate)
+            {
+                _random = new System.Random(seed);
+            }
+        }
+
+        /// <summary>A float in [0, 1], both ends included.</summary>
+        public static float value
+        {
+            get
+            {
+                lock (Gate)
+                {
+                    return NextUnit();
+                }
+            }
+        }
+
+        /// <summary>
+        /// An int in [minInclusive, maxExclusive); minInclusive when the two are equal. When max is
+        /// below min the result lies in (maxExclusive, minInclusive].
+        /// </summary>
+        public static int Range(int minInclusive, int maxExclusive)
+        {
+            lock (Gate)
+            {
+                if (minInclusive < maxExclusive)
+                {
+                    return (int)(minInclusive + _random.NextInt64((long)maxExclusive - minInclusive));
+                }
+                if (minInclusive > maxExclusive)
+                {
+                    return (int)(minInclusive - _random.NextInt64((long)minInclusive - maxExclusive));
+                }
+                return minInclusive;
+            }
+        }
+
+        /// <summary>A float in [minInclusive, maxInclusive], both ends included.</summary>
+        public static float Range(float minInclusive, float maxInclusive)
+        {
+            lock (Gate)
+            {
+                return minInclusive + (maxInclusive - minInclusive) * NextUnit();
+            }
+        }
+
+        /// <summary>A point uniformly distributed inside the unit sphere.</summary>
+        public static Vector3 insideUnitSphere
+        {
+            get
+            {
+                lock (Gate)
+                {
+                    while (true)
+                    {
+                        Vector3 p = new Vector3(NextSigned(), NextSigned(), NextSigned());
+                        if (p.sqrMagnitude <= 1f)
+                        {
+                            return p;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>A point uniformly distributed on the surface of the unit sphere.</summary>
+        public static Vector3 onUnitSphere
+        {
+            get
+            {
+                lock (Gate)
+                {
+                    while (true)
+                    {
+                        Vector3 p = new Vector3(NextSigned(), NextSigned(), NextSigned());
+                        float sqr = p.sqrMagnitude;
+                        if (sqr <= 1f && sqr > 1e-6f)
+                        {
+                            return p / (float)Math.Sqrt(sqr);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>A point uniformly distributed inside the unit circle.</summary>
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                lock (Gate)
+                {
+                    while (true)
+                    {
+                        Vector2 p = new Vector2(NextSigned(), NextSigned());
+                        if (p.sqrMagnitude <= 1f)
+                        {
+                            return p;
+                        }
+                    }
+                }
+            }
+        }
+
+        // [0, 1] inclusive; callers hold the lock.
+        private static float NextUnit()
+        {
+            return (float)(_random.Next() / (double)(int.MaxValue - 1));
+        }
+
+        // [-1, 1]; callers hold the lock.
+        private static float NextSigned()
+        {
+            return NextUnit() * 2f - 1f;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for UnityEngine.Rigidbody, written for this project; not Unity's code.
+namespace UnityEngine
+{
+    /// <summary>
+    /// A body that Physics.Simulate moves: unless kinematic it falls under gravity and stops, resting,
+    /// where it first touches another non-trigger collider.
+    /// </summary>
+    public class Rigidbody : Component
+    {
+        public float mass { get; set; } = 1f;
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public Vector3 velocity { get; set; }
+        /// <summary>Stopped on a collider; it stays until that support is gone or it is given a velocity.</summary>
+        internal bool Resting;
+    }
+}
