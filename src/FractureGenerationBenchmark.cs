@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Benchmark scene driver: fills a random voxel grid, builds its mesh ten times single-threaded or
