@@ -48,7 +48,16 @@ namespace UnityEngine
             {
                 if (!coroutine.Done && coroutine.Started)
                 {
-                    coroutine.Step();
+                    try
+                    {
+                        coroutine.Step();
+                    }
+                    catch (System.Exception e)
+                    {
+                        // As in Unity, a failing coroutine is logged and ends; the frame goes on.
+                        coroutine.Done = true;
+                        Debug.LogException(e);
+                    }
                 }
                 coroutine.Started = true;
             }

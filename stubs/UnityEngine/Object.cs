@@ -122,7 +122,7 @@ namespace UnityEngine
                 int index = component.gameObject.Components.IndexOf(component);
                 return cloneObject.Components[index];
             }
-            var clone = (Object)Activator.CreateInstance(original.GetType());
+            var clone = (Object)Activator.CreateInstance(original.GetType(), true);
             CopyFields(original, clone, original.GetType(), typeof(Object), false, null);
             clone.name = original.name + "(Clone)";
             return clone;
@@ -140,7 +140,7 @@ namespace UnityEngine
             {
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (serializedOnly && !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
+                    if (field.IsDefined(typeof(NonSerializedAttribute), false) || serializedOnly && !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
                     {
                         continue;
                     }

@@ -1,4 +1,6 @@
 // Stand-in for UnityEngine.Rigidbody, written for this project; not Unity's code.
+using System;
+
 namespace UnityEngine
 {
     /// <summary>
@@ -10,8 +12,8 @@ namespace UnityEngine
         public float mass { get; set; } = 1f;
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
-        public Vector3 velocity { get; set; }
+        [field: NonSerialized] public Vector3 velocity { get; set; }
         /// <summary>Stopped on a collider; it stays until that support is gone or it is given a velocity.</summary>
-        internal bool Resting;
+        [NonSerialized] internal bool Resting;
     }
 }

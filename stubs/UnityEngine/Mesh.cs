@@ -1,0 +1,176 @@
+// Stand-in for UnityEngine.Mesh (and UnityEngine.Rendering.IndexFormat), written for this project;
+// not Unity's code.
+using System;
+using System.Collections.Generic;
+using Unity.Collections;
+using UnityEngine.Rendering;
+
+namespace UnityEngine.Rendering
+{
+    public enum IndexFormat
+    {
+        UInt16,
+        UInt32,
+    }
+}
+
+namespace UnityEngine
+{
+    public enum MeshTopology
+    {
+        Triangles,
+    }
+
+    /// <summary>
+    /// Mesh data, no drawing. As in Unity, arrays are copied in and out, setting the vertices
+    /// recomputes the bounds, and data that does not fit the vertices is refused with an error.
+    /// </summary>
+    public sealed class Mesh : Object
+    {
+        private const int MaxUInt16Vertices = 65535;
+        private static readonly Dictionary<int, WeakReference<Mesh>> _meshes = new Dictionary<int, WeakReference<Mesh>>();
+        private static int _pruneAt = 1024;
+
+        private Vector3[] _vertices = new Vector3[0];
+        private Vector3[] _normals = new Vector3[0];
+        private Color32[] _colors = new Color32[0];
+        private Vector3[][] _uvs = new Vector3[8][];
+        private int[] _triangles = new int[0];
+
+        public Mesh()
+        {
+            name = "";
+            lock (_meshes)
+            {
+                _meshes[GetInstanceID()] = new WeakReference<Mesh>(this);
+                if (_meshes.Count >= _pruneAt)
+                {
+                    foreach (var pair in new List<KeyValuePair<int, WeakReference<Mesh>>>(_meshes))
+                    {
+                        if (!pair.Value.TryGetTarget(out var mesh) || mesh.IsDestroyed)
+                        {
+                            _meshes.Remove(pair.Key);
+                        }
+                    }
+                    _pruneAt = Math.Max(1024, _meshes.Count * 2);
+                }
+            }
+        }
+
+        /// <summary>True when a mesh with this instance id exists and is not destroyed.</summary>
+        internal static bool Exists(int instanceId)
+        {
+            lock (_meshes)
+            {
+                return _meshes.TryGetValue(instanceId, out var reference) && reference.TryGetTarget(out var mesh) && mesh != null;
+            }
+        }
+
+        public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
+
+        public Bounds bounds { get; set; }
+
+        public int vertexCount => _vertices.Length;
+
+        public Vector3[] vertices
+        {
+            get => (Vector3[])_vertices.Clone();
+            set
+            {
+                if (indexFormat == IndexFormat.UInt16 && value.Length > MaxUInt16Vertices)
+                {
+                    Debug.LogError("Mesh.vertices is too large: a mesh with 16-bit indices may not have more than 65535 vertices.");
+                    return;
+                }
+                _vertices = (Vector3[])value.Clone();
+                RecalculateBounds();
+            }
+        }
+
+        public Vector3[] normals
+        {
+            get => (Vector3[])_normals.Clone();
+            set => _normals = Fits(value.Length, "normals") ? (Vector3[])value.Clone() : _normals;
+        }
+
+        public Color32[] colors32
+        {
+            get => (Color32[])_colors.Clone();
+            set => _colors = Fits(value.Length, "colors32") ? (Color32[])value.Clone() : _colors;
+        }
+
+        /// <summary>UV channel 0, as 2D coordinates.</summary>
+        public Vector2[] uv
+        {
+            get => Array.ConvertAll(_uvs[0] ?? new Vector3[0], v => (Vector2)v);
+            set => _uvs[0] = Fits(value.Length, "uv") ? Array.ConvertAll(value, v => (Vector3)v) : _uvs[0];
+        }
+
+        public int[] triangles
+        {
+            get => (int[])_triangles.Clone();
+            set
+            {
+                if (value.Length % 3 != 0 || Array.Exists(value, i => i < 0 || i >= _vertices.Length))
+                {
+                    Debug.LogError("Failed setting triangles: the count is not a multiple of 3 or an index is out of the vertex range.");
+                    return;
+                }
+                _triangles = (int[])value.Clone();
+            }
+        }
+
+        public void SetVertices(NativeArray<Vector3> inVertices)
+        {
+            vertices = inVertices.ToArray();
+        }
+
+        public void SetNormals(NativeArray<Vector3> inNormals)
+        {
+            normals = inNormals.ToArray();
+        }
+
+        public void SetUVs(int channel, NativeArray<Vector3> uvs)
+        {
+            _uvs[channel] = Fits(uvs.Length, "uv") ? uvs.ToArray() : _uvs[channel];
+        }
+
+        /// <summary>Sets the triangles; the stand-in keeps one submesh.</summary>
+        public void SetIndices(NativeArray<int> indices, MeshTopology topology, int submesh)
+        {
+            if (submesh != 0)
+            {
+                throw new ArgumentOutOfRangeException(nameof(submesh), "The stand-in's Mesh has one submesh.");
+            }
+            triangles = indices.ToArray();
+        }
+
+        public void RecalculateBounds()
+        {
+            if (_vertices.Length == 0)
+            {
+                bounds = default;
+                return;
+            }
+            Vector3 min = _vertices[0];
+            Vector3 max = _vertices[0];
+            foreach (var v in _vertices)
+            {
+                min = Vector3.Min(min, v);
+                max = Vector3.Max(max, v);
+            }
+            bounds = new Bounds((min + max) * 0.5f, max - min);
+        }
+
+        /// <summary>A per-vertex array must be empty or have one item per vertex; otherwise an error.</summary>
+        private bool Fits(int length, string what)
+        {
+            if (length == 0 || length == _vertices.Length)
+            {
+                return true;
+            }
+            Debug.LogError("Mesh." + what + " is out of bounds: the supplied array needs to be the same size as Mesh.vertices.");
+            return false;
+        }
+    }
+}

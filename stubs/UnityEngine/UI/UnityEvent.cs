@@ -1,0 +1,58 @@
+// Stand-in for UnityEngine.Events (UnityEvent, UnityAction), written for this project; not Unity's
+// code.
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    /// <summary>A list of listeners called in the order they were added.</summary>
+    public class UnityEvent
+    {
+        private readonly List<UnityAction> _listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call)
+        {
+            _listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction call)
+        {
+            _listeners.Remove(call);
+        }
+
+        public void Invoke()
+        {
+            foreach (var listener in _listeners.ToArray())
+            {
+                listener();
+            }
+        }
+    }
+
+    /// <summary>A list of listeners, called with one argument in the order they were added.</summary>
+    public class UnityEvent<T0>
+    {
+        private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            _listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            _listeners.Remove(call);
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (var listener in _listeners.ToArray())
+            {
+                listener(arg0);
+            }
+        }
+    }
+}
