@@ -96,7 +96,7 @@ namespace UnityEngine
         public Color32[] colors32
         {
             get => (Color32[])_colors.Clone();
-            set => _colors = Fits(value.Length, "colors32") ? (Color32[])value.Clone() : _colors;
+            set => _colors = value == null ? new Color32[0] : Fits(value.Length, "colors32") ? (Color32[])value.Clone() : _colors;
         }
 
         /// <summary>UV channel 0, as 2D coordinates.</summary>

@@ -171,6 +171,8 @@ namespace UnityEngine
             Array.Copy(colors, _pixels, _pixels.Length);
         }
 
+        public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
+
         public void Apply(bool updateMipmaps = true)
         {
         }
