@@ -98,7 +98,7 @@ namespace UnityEngine
         {
             if (body.Resting)
             {
-                if (body.velocity == Vector3.zero && own.Any(o => solid.Any(e => e.Body != body && o.Box.Overlaps(e.Box, Epsilon))))
+                if (body.velocity == Vector3.zero && own.Any(o => solid.Any(e => e.Body != body && o.Box.Overlaps(e.Box, Epsilon) && o.Box.Min.y >= e.Box.Max.y - Epsilon)))
                 {
                     return;
                 }
