@@ -9,9 +9,7 @@ namespace Unity.Collections
     public enum Allocator
     {
         None = 0,
-        Temp = 1,
-        TempJob = 2,
-        Persistent = 3
+        TempJob = 2
     }
 
     /// <summary>

@@ -13,9 +13,6 @@ namespace UnityEngine
         /// <summary>The Rigidbody on this object or the nearest parent that has one.</summary>
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
-        /// <summary>The world box; a point at the position when the collider has no shape.</summary>
-        public Bounds bounds => TryGetWorldBox(out var box) ? box.ToBounds() : new Bounds(transform.position, Vector3.zero);
-
         /// <summary>The box in local space; false when there is none (a MeshCollider without a mesh).</summary>
         internal abstract bool TryGetLocalBox(out Vector3 min, out Vector3 max);
 

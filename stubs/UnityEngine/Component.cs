@@ -7,21 +7,10 @@ namespace UnityEngine
 
         public Transform transform => gameObject.transform;
 
-        public string tag
-        {
-            get => gameObject.tag;
-            set => gameObject.tag = value;
-        }
-
         public override string name
         {
             get => gameObject?.name;
             set => gameObject.name = value;
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return gameObject.CompareTag(tag);
         }
 
         public T GetComponent<T>()

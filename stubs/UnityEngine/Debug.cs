@@ -6,8 +6,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error,
-        Assert,
-        Warning,
         Log,
         Exception,
     }
@@ -17,11 +15,6 @@ namespace UnityEngine
         public static void Log(object message)
         {
             Application.Log(message?.ToString(), LogType.Log);
-        }
-
-        public static void LogWarning(object message)
-        {
-            Application.Log(message?.ToString(), LogType.Warning);
         }
 
         public static void LogError(object message)
@@ -43,8 +36,6 @@ namespace UnityEngine
 
         /// <summary>The stand-in's own: set by Quit; the host stops running frames.</summary>
         public static bool QuitRequested { get; set; }
-
-        public static bool isPlaying => true;
 
         public static void Quit()
         {

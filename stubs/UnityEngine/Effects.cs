@@ -27,11 +27,6 @@ namespace UnityEngine
             isPlaying = false;
         }
 
-        public void Emit(int count)
-        {
-            Emit(new EmitParams { startColor = new Color32(255, 255, 255, 255) }, count);
-        }
-
         public void Emit(EmitParams emitParams, int count)
         {
             for (int i = 0; i < count && _particles.Count < _maxParticles; i++)

@@ -38,8 +38,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => _activeSelf;
 
         public bool activeInHierarchy

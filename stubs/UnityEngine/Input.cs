@@ -40,22 +40,10 @@ namespace UnityEngine
             return !_held.Contains(key) && _heldLastFrame.Contains(key);
         }
 
-        public static bool GetMouseButton(int button)
-        {
-            return GetKey(KeyCode.Mouse0 + button);
-        }
-
         public static bool GetMouseButtonDown(int button)
         {
             return GetKeyDown(KeyCode.Mouse0 + button);
         }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return GetKeyUp(KeyCode.Mouse0 + button);
-        }
-
-        public static bool anyKey => _held.Count > 0;
 
         public static bool anyKeyDown
         {

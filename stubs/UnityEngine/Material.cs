@@ -42,13 +42,6 @@ namespace UnityEngine
             name = "";
         }
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            _properties = source._properties;
-            name = source.name;
-        }
-
         public Shader shader { get; set; }
 
         public void SetVector(string name, Vector4 value)

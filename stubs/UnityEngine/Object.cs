@@ -68,14 +68,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj != null)
-            {
-                obj.DestroyNow();
-            }
-        }
-
         /// <summary>Called at the end of the frame in which Destroy was called.</summary>
         internal virtual void DestroyNow()
         {

@@ -353,7 +353,6 @@ namespace UnityEngine
         public Vector3 normal { get; }
         public float distance { get; }
         public Collider collider { get; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public struct ContactPoint

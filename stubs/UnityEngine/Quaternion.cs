@@ -12,8 +12,6 @@ namespace UnityEngine
     [Serializable]
     public struct Quaternion : IEquatable<Quaternion>, IFormattable
     {
-        public const float kEpsilon = 0.000001f;
-
         public float x;
         public float y;
         public float z;
@@ -27,55 +25,7 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
-
-        /// <summary>The rotation as Euler angles in degrees, each in [0, 360).</summary>
-        public Vector3 eulerAngles
-        {
-            get { return ToEulerDegrees(this); }
-            set { this = Euler(value); }
-        }
-
-        public Quaternion normalized { get { return Normalize(this); } }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
 
         public static Quaternion Normalize(Quaternion q)
         {
@@ -182,70 +132,6 @@ namespace UnityEngine
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
         }
 
-        /// <summary>Angle in degrees between two rotations (0..180).</summary>
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            if (d > 1f - kEpsilon)
-            {
-                return 0f;
-            }
-            return (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            float d = Dot(a, b);
-            if (d < 0f)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-                d = -d;
-            }
-            if (d > 0.9995f)
-            {
-                return LerpUnclamped(a, b, t);
-            }
-            double theta = Math.Acos(Math.Min(d, 1f));
-            double sinTheta = Math.Sin(theta);
-            float wa = (float)(Math.Sin((1.0 - t) * theta) / sinTheta);
-            float wb = (float)(Math.Sin(t * theta) / sinTheta);
-            return Normalize(new Quaternion(wa * a.x + wb * b.x, wa * a.y + wb * b.y, wa * a.z + wb * b.z, wa * a.w + wb * b.w));
-        }
-
-        /// <summary>Normalized linear interpolation with t clamped to [0, 1].</summary>
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            if (Dot(a, b) < 0f)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            }
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        private static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            return Normalize(new Quaternion(
-                a.x + (b.x - a.x) * t,
-                a.y + (b.y - a.y) * t,
-                a.z + (b.z - a.z) * t,
-                a.w + (b.w - a.w) * t));
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f)
-            {
-                return to;
-            }
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
-        }
-
         /// <summary>Composition: the result applies rhs first, then lhs.</summary>
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
         {
@@ -263,17 +149,6 @@ namespace UnityEngine
             Vector3 q = new Vector3(rotation.x, rotation.y, rotation.z);
             Vector3 t = 2f * Vector3.Cross(q, point);
             return point + rotation.w * t + Vector3.Cross(q, t);
-        }
-
-        /// <summary>True when the two rotations are (almost) the same quaternion.</summary>
-        public static bool operator ==(Quaternion lhs, Quaternion rhs)
-        {
-            return Dot(lhs, rhs) > 1f - kEpsilon;
-        }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs)
-        {
-            return !(lhs == rhs);
         }
 
         /// <summary>Builds the rotation whose matrix has the given right, up and forward columns.</summary>
@@ -307,77 +182,15 @@ namespace UnityEngine
             return Normalize(q);
         }
 
-        private static Vector3 ToEulerDegrees(Quaternion q)
-        {
-            // Elements of the rotation matrix R = Ry * Rx * Rz that the angles are read from:
-            // m12 = -sin x, m02 / m22 = tan y, m10 / m11 = tan z.
-            double qx = q.x, qy = q.y, qz = q.z, qw = q.w;
-            double m02 = 2.0 * (qx * qz + qw * qy);
-            double m22 = 1.0 - 2.0 * (qx * qx + qy * qy);
-            double m12 = 2.0 * (qy * qz - qw * qx);
-            double m10 = 2.0 * (qx * qy + qw * qz);
-            double m11 = 1.0 - 2.0 * (qx * qx + qz * qz);
-            double m00 = 1.0 - 2.0 * (qy * qy + qz * qz);
-            double m20 = 2.0 * (qx * qz - qw * qy);
-
-            double cosX = Math.Sqrt(m10 * m10 + m11 * m11);
-            double ex = Math.Atan2(-m12, cosX);
-            double ey;
-            double ez;
-            if (cosX > 1e-4)
-            {
-                ey = Math.Atan2(m02, m22);
-                ez = Math.Atan2(m10, m11);
-            }
-            else
-            {
-                // Looking straight up or down: Y and Z turn about the same axis, so Z is set to 0.
-                ey = Math.Atan2(-m20, m00);
-                ez = 0.0;
-            }
-            const double toDegrees = 180.0 / Math.PI;
-            return new Vector3(WrapDegrees((float)(ex * toDegrees)), WrapDegrees((float)(ey * toDegrees)), WrapDegrees((float)(ez * toDegrees)));
-        }
-
-        private static float WrapDegrees(float angle)
-        {
-            angle %= 360f;
-            if (angle < 0f)
-            {
-                angle += 360f;
-            }
-            if (angle >= 360f || angle == 0f)
-            {
-                // Also turns -0 into 0.
-                return 0f;
-            }
-            return angle;
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Quaternion && Equals((Quaternion)other);
-        }
-
         public bool Equals(Quaternion other)
         {
             return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(x, y, z, w);
         }
 
         /// <summary>Formats like "(0.00000, 0.00000, 0.00000, 1.00000)".</summary>
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         public string ToString(string format, IFormatProvider formatProvider)

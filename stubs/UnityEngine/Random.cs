@@ -1,26 +1,16 @@
 // Stand-in for UnityEngine (Unity's math types), written for this project; not Unity's code.
-using System;
 
 namespace UnityEngine
 {
     /// <summary>
-    /// Random numbers from one shared System.Random (thread-safe through a lock). InitState(seed)
-    /// makes the sequence repeatable. Range(int, int) excludes max; Range(float, float) and value
+    /// Random numbers from one shared System.Random (thread-safe through a lock).
+    /// Range(int, int) excludes max; Range(float, float) and value
     /// include both ends.
     /// </summary>
     public static class Random
     {
         private static readonly object Gate = new object();
         private static System.Random _random = new System.Random();
-
-        /// <summary>Restarts the generator with the given seed.</summary>
-        public static void InitState(int seed)
-        {
-            lock (Gate)
-            {
-                _random = new System.Random(seed);
-            }
-        }
 
         /// <summary>A float in [0, 1], both ends included.</summary>
         public static float value
@@ -73,45 +63,6 @@ namespace UnityEngine
                     while (true)
                     {
                         Vector3 p = new Vector3(NextSigned(), NextSigned(), NextSigned());
-                        if (p.sqrMagnitude <= 1f)
-                        {
-                            return p;
-                        }
-                    }
-                }
-            }
-        }
-
-        /// <summary>A point uniformly distributed on the surface of the unit sphere.</summary>
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                lock (Gate)
-                {
-                    while (true)
-                    {
-                        Vector3 p = new Vector3(NextSigned(), NextSigned(), NextSigned());
-                        float sqr = p.sqrMagnitude;
-                        if (sqr <= 1f && sqr > 1e-6f)
-                        {
-                            return p / (float)Math.Sqrt(sqr);
-                        }
-                    }
-                }
-            }
-        }
-
-        /// <summary>A point uniformly distributed inside the unit circle.</summary>
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                lock (Gate)
-                {
-                    while (true)
-                    {
-                        Vector2 p = new Vector2(NextSigned(), NextSigned());
                         if (p.sqrMagnitude <= 1f)
                         {
                             return p;

@@ -5,13 +5,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-
-        /// <summary>The same mesh as sharedMesh (the stand-in makes no per-object copy).</summary>
-        public Mesh mesh
-        {
-            get => sharedMesh;
-            set => sharedMesh = value;
-        }
     }
 
     /// <summary>Draws nothing; keeps its material and property block, and knows its world bounds.</summary>

@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         Point,
         Bilinear,
-        Trilinear,
     }
 
     public enum TextureWrapMode

@@ -20,13 +20,6 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
-        public int childCount => Children.Count;
-
-        public Transform GetChild(int index)
-        {
-            return Children[index];
-        }
-
         public IEnumerator GetEnumerator()
         {
             return Children.GetEnumerator();
@@ -107,22 +100,6 @@ namespace UnityEngine
 
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
-        public Vector3 forward => rotation * Vector3.forward;
-
-        public Vector3 right => rotation * Vector3.right;
-
-        public Vector3 up => rotation * Vector3.up;
-
-        public Vector3 TransformPoint(Vector3 point)
-        {
-            return localToWorldMatrix.MultiplyPoint3x4(point);
-        }
-
-        public Vector3 InverseTransformPoint(Vector3 point)
-        {
-            return worldToLocalMatrix.MultiplyPoint3x4(point);
-        }
-
         public void LookAt(Vector3 worldPosition)
         {
             var direction = worldPosition - position;
@@ -130,11 +107,6 @@ namespace UnityEngine
             {
                 rotation = Quaternion.LookRotation(direction, Vector3.up);
             }
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position);
         }
     }
 }

@@ -5,8 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     /// <summary>
-    /// A 2D vector of ints, with exact equality and hashing. Division by an int is integer
-    /// division. Converts implicitly to Vector2 and explicitly to Vector3Int.
+    /// A 2D vector of ints, with exact equality and hashing.
     /// </summary>
     [Serializable]
     public struct Vector2Int : IEquatable<Vector2Int>, IFormattable
@@ -20,101 +19,6 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public int this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2Int index addressed: " + index + "!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2Int index addressed: " + index + "!");
-                }
-            }
-        }
-
-        public static Vector2Int zero { get { return new Vector2Int(0, 0); } }
-        public static Vector2Int one { get { return new Vector2Int(1, 1); } }
-        public static Vector2Int up { get { return new Vector2Int(0, 1); } }
-        public static Vector2Int down { get { return new Vector2Int(0, -1); } }
-        public static Vector2Int left { get { return new Vector2Int(-1, 0); } }
-        public static Vector2Int right { get { return new Vector2Int(1, 0); } }
-
-        public float magnitude { get { return (float)Math.Sqrt((double)x * x + (double)y * y); } }
-
-        public int sqrMagnitude { get { return x * x + y * y; } }
-
-        public void Set(int newX, int newY)
-        {
-            x = newX;
-            y = newY;
-        }
-
-        public static float Distance(Vector2Int a, Vector2Int b)
-        {
-            return (a - b).magnitude;
-        }
-
-        public static Vector2Int Min(Vector2Int lhs, Vector2Int rhs)
-        {
-            return new Vector2Int(Math.Min(lhs.x, rhs.x), Math.Min(lhs.y, rhs.y));
-        }
-
-        public static Vector2Int Max(Vector2Int lhs, Vector2Int rhs)
-        {
-            return new Vector2Int(Math.Max(lhs.x, rhs.x), Math.Max(lhs.y, rhs.y));
-        }
-
-        public static Vector2Int Scale(Vector2Int a, Vector2Int b)
-        {
-            return new Vector2Int(a.x * b.x, a.y * b.y);
-        }
-
-        public static Vector2Int operator +(Vector2Int a, Vector2Int b)
-        {
-            return new Vector2Int(a.x + b.x, a.y + b.y);
-        }
-
-        public static Vector2Int operator -(Vector2Int a, Vector2Int b)
-        {
-            return new Vector2Int(a.x - b.x, a.y - b.y);
-        }
-
-        public static Vector2Int operator -(Vector2Int a)
-        {
-            return new Vector2Int(-a.x, -a.y);
-        }
-
-        public static Vector2Int operator *(Vector2Int a, Vector2Int b)
-        {
-            return new Vector2Int(a.x * b.x, a.y * b.y);
-        }
-
-        public static Vector2Int operator *(Vector2Int a, int b)
-        {
-            return new Vector2Int(a.x * b, a.y * b);
-        }
-
-        public static Vector2Int operator *(int a, Vector2Int b)
-        {
-            return new Vector2Int(a * b.x, a * b.y);
-        }
-
-        /// <summary>Integer division of each component (truncates towards zero).</summary>
-        public static Vector2Int operator /(Vector2Int a, int b)
-        {
-            return new Vector2Int(a.x / b, a.y / b);
-        }
-
         public static bool operator ==(Vector2Int lhs, Vector2Int rhs)
         {
             return lhs.x == rhs.x && lhs.y == rhs.y;
@@ -123,16 +27,6 @@ namespace UnityEngine
         public static bool operator !=(Vector2Int lhs, Vector2Int rhs)
         {
             return !(lhs == rhs);
-        }
-
-        public static implicit operator Vector2(Vector2Int v)
-        {
-            return new Vector2(v.x, v.y);
-        }
-
-        public static explicit operator Vector3Int(Vector2Int v)
-        {
-            return new Vector3Int(v.x, v.y, 0);
         }
 
         public override bool Equals(object other)
@@ -154,11 +48,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         public string ToString(string format, IFormatProvider formatProvider)

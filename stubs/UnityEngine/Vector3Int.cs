@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// A 3D vector of ints, with exact equality and hashing (usable as a dictionary key). Division
-    /// by an int is integer division. Converts implicitly to Vector3 and explicitly to Vector2Int.
+    /// by an int is integer division. Converts implicitly to Vector3.
     /// </summary>
     [Serializable]
     public struct Vector3Int : IEquatable<Vector3Int>, IFormattable
@@ -20,13 +20,6 @@ namespace UnityEngine
             this.x = x;
             this.y = y;
             this.z = z;
-        }
-
-        public Vector3Int(int x, int y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0;
         }
 
         public int this[int index]
@@ -59,31 +52,8 @@ namespace UnityEngine
         public static Vector3Int down { get { return new Vector3Int(0, -1, 0); } }
         public static Vector3Int left { get { return new Vector3Int(-1, 0, 0); } }
         public static Vector3Int right { get { return new Vector3Int(1, 0, 0); } }
-        public static Vector3Int forward { get { return new Vector3Int(0, 0, 1); } }
-        public static Vector3Int back { get { return new Vector3Int(0, 0, -1); } }
 
         public float magnitude { get { return (float)Math.Sqrt((double)x * x + (double)y * y + (double)z * z); } }
-
-        public int sqrMagnitude { get { return x * x + y * y + z * z; } }
-
-        public void Set(int newX, int newY, int newZ)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-        }
-
-        public void Scale(Vector3Int scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-            z *= scale.z;
-        }
-
-        public static float Distance(Vector3Int a, Vector3Int b)
-        {
-            return (a - b).magnitude;
-        }
 
         public static Vector3Int Min(Vector3Int lhs, Vector3Int rhs)
         {
@@ -95,19 +65,9 @@ namespace UnityEngine
             return new Vector3Int(Math.Max(lhs.x, rhs.x), Math.Max(lhs.y, rhs.y), Math.Max(lhs.z, rhs.z));
         }
 
-        public static Vector3Int Scale(Vector3Int a, Vector3Int b)
-        {
-            return new Vector3Int(a.x * b.x, a.y * b.y, a.z * b.z);
-        }
-
         public static Vector3Int FloorToInt(Vector3 v)
         {
             return new Vector3Int(Mathf.FloorToInt(v.x), Mathf.FloorToInt(v.y), Mathf.FloorToInt(v.z));
-        }
-
-        public static Vector3Int CeilToInt(Vector3 v)
-        {
-            return new Vector3Int(Mathf.CeilToInt(v.x), Mathf.CeilToInt(v.y), Mathf.CeilToInt(v.z));
         }
 
         public static Vector3Int RoundToInt(Vector3 v)
@@ -125,25 +85,9 @@ namespace UnityEngine
             return new Vector3Int(a.x - b.x, a.y - b.y, a.z - b.z);
         }
 
-        public static Vector3Int operator -(Vector3Int a)
-        {
-            return new Vector3Int(-a.x, -a.y, -a.z);
-        }
-
-        /// <summary>Component-wise product.</summary>
-        public static Vector3Int operator *(Vector3Int a, Vector3Int b)
-        {
-            return new Vector3Int(a.x * b.x, a.y * b.y, a.z * b.z);
-        }
-
         public static Vector3Int operator *(Vector3Int a, int b)
         {
             return new Vector3Int(a.x * b, a.y * b, a.z * b);
-        }
-
-        public static Vector3Int operator *(int a, Vector3Int b)
-        {
-            return new Vector3Int(a * b.x, a * b.y, a * b.z);
         }
 
         /// <summary>Integer division of each component (truncates towards zero).</summary>
@@ -167,11 +111,6 @@ namespace UnityEngine
             return new Vector3(v.x, v.y, v.z);
         }
 
-        public static explicit operator Vector2Int(Vector3Int v)
-        {
-            return new Vector2Int(v.x, v.y);
-        }
-
         public override bool Equals(object other)
         {
             return other is Vector3Int && Equals((Vector3Int)other);
@@ -191,11 +130,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         public string ToString(string format, IFormatProvider formatProvider)

@@ -15,7 +15,6 @@ namespace Zenject
     public class DiContainer
     {
         private readonly Dictionary<Type, List<Binding>> _contracts = new Dictionary<Type, List<Binding>>();
-        private readonly List<Binding> _bindings = new List<Binding>();
         internal readonly HashSet<Type> DeclaredSignals = new HashSet<Type>();
 
         public ConcreteBinderGeneric<T> Bind<T>()
@@ -28,11 +27,6 @@ namespace Zenject
             return AddBinding<T>(typeof(T).GetInterfaces().Append(typeof(T)).ToArray());
         }
 
-        public ConcreteBinderGeneric<T> BindInstance<T>(T instance)
-        {
-            return Bind<T>().FromInstance(instance);
-        }
-
         public void DeclareSignal<T>()
         {
             DeclaredSignals.Add(typeof(T));
@@ -41,7 +35,6 @@ namespace Zenject
         private ConcreteBinderGeneric<T> AddBinding<T>(params Type[] contracts)
         {
             var binding = new Binding { Type = typeof(T) };
-            _bindings.Add(binding);
             foreach (var contract in contracts)
             {
                 if (!_contracts.TryGetValue(contract, out var list))
@@ -75,14 +68,6 @@ namespace Zenject
         internal List<T> ResolveAll<T>()
         {
             return _contracts.TryGetValue(typeof(T), out var list) ? list.Select(Get).Cast<T>().ToList() : new List<T>();
-        }
-
-        internal void ResolveNonLazy()
-        {
-            foreach (var binding in _bindings.Where(b => b.NonLazy))
-            {
-                Get(binding);
-            }
         }
 
         private object Get(Binding binding)
@@ -131,7 +116,6 @@ namespace Zenject
         public object Instance;
         public bool Single;
         public bool FromHierarchy;
-        public bool NonLazy;
     }
 
     /// <summary>The fluent part of a bind call: where the instance comes from and how many there are.</summary>
@@ -159,12 +143,6 @@ namespace Zenject
         public ConcreteBinderGeneric<T> AsSingle()
         {
             _binding.Single = true;
-            return this;
-        }
-
-        public ConcreteBinderGeneric<T> NonLazy()
-        {
-            _binding.NonLazy = true;
             return this;
         }
     }

@@ -54,7 +54,6 @@ namespace Zenject
                     _container.Inject(behaviour);
                 }
             }
-            _container.ResolveNonLazy();
             _tickables = _container.ResolveAll<ITickable>();
             _initializables = _container.ResolveAll<IInitializable>();
             _disposables = _container.ResolveAll<IDisposable>();

@@ -20,11 +20,6 @@ namespace Zenject
             _declared = declared;
         }
 
-        public void DeclareSignal<T>()
-        {
-            _declared.Add(typeof(T));
-        }
-
         public void Fire<T>(T signal)
         {
             CheckDeclared(typeof(T), "Fired");
@@ -45,11 +40,6 @@ namespace Zenject
         }
 
         public void Unsubscribe<T>(Action callback)
-        {
-            Remove(typeof(T), callback, true);
-        }
-
-        public void Unsubscribe<T>(Action<T> callback)
         {
             Remove(typeof(T), callback, true);
         }

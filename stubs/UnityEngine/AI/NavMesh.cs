@@ -7,7 +7,6 @@ namespace UnityEngine.AI
     public enum NavMeshPathStatus
     {
         PathComplete,
-        PathPartial,
         PathInvalid,
     }
 
