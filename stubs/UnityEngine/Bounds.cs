@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity's math types), written for this project; not Unity's code.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -8,7 +7,7 @@ namespace UnityEngine
     /// An axis-aligned box stored as centre and extents (half the size).
     /// </summary>
     [Serializable]
-    public struct Bounds : IEquatable<Bounds>, IFormattable
+    public struct Bounds
     {
         private Vector3 _center;
         private Vector3 _extents;
@@ -56,30 +55,6 @@ namespace UnityEngine
         {
             Encapsulate(bounds.min);
             Encapsulate(bounds.max);
-        }
-
-        public bool Equals(Bounds other)
-        {
-            return _center.Equals(other._center) && _extents.Equals(other._extents);
-        }
-
-        /// <summary>Formats like "Center: (0.00, 0.00, 0.00), Extents: (0.50, 0.50, 0.50)".</summary>
-        public override string ToString()
-        {
-            return ToString(null, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F2";
-            }
-            if (formatProvider == null)
-            {
-                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            }
-            return "Center: " + _center.ToString(format, formatProvider) + ", Extents: " + _extents.ToString(format, formatProvider);
         }
     }
 }

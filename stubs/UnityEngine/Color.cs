@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity's math types), written for this project; not Unity's code.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -9,7 +8,7 @@ namespace UnityEngine
     /// (each channel times 255, clamped and rounded).
     /// </summary>
     [Serializable]
-    public struct Color : IEquatable<Color>, IFormattable
+    public struct Color
     {
         public float r;
         public float g;
@@ -39,24 +38,5 @@ namespace UnityEngine
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-        public bool Equals(Color other)
-        {
-            return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F3";
-            }
-            if (formatProvider == null)
-            {
-                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            }
-            return "RGBA(" + r.ToString(format, formatProvider) + ", " + g.ToString(format, formatProvider) + ", "
-                + b.ToString(format, formatProvider) + ", " + a.ToString(format, formatProvider) + ")";
-        }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity's math types), written for this project; not Unity's code.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -10,7 +9,7 @@ namespace UnityEngine
     /// compare all four bytes, so it works as a dictionary key.
     /// </summary>
     [Serializable]
-    public struct Color32 : IEquatable<Color32>, IFormattable
+    public struct Color32 : IEquatable<Color32>
     {
         public byte r;
         public byte g;
@@ -48,22 +47,6 @@ namespace UnityEngine
         public override int GetHashCode()
         {
             return r | (g << 8) | (b << 16) | (a << 24);
-        }
-
-        /// <summary>Formats like "RGBA(255, 0, 0, 255)".</summary>
-        public override string ToString()
-        {
-            return ToString(null, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (formatProvider == null)
-            {
-                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            }
-            return "RGBA(" + r.ToString(format, formatProvider) + ", " + g.ToString(format, formatProvider) + ", "
-                + b.ToString(format, formatProvider) + ", " + a.ToString(format, formatProvider) + ")";
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity's math types), written for this project; not Unity's code.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -9,7 +8,7 @@ namespace UnityEngine
     /// single-index indexer is column-major (index = row + column * 4). TRS(t, r, s) = T * R * S.
     /// </summary>
     [Serializable]
-    public struct Matrix4x4 : IEquatable<Matrix4x4>, IFormattable
+    public struct Matrix4x4
     {
         public float m00;
         public float m10;
@@ -104,11 +103,6 @@ namespace UnityEngine
         }
 
         public Matrix4x4 inverse { get { return Inverse(this); } }
-
-        public Vector4 GetColumn(int index)
-        {
-            return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        }
 
         /// <summary>Transforms a point, including the projective divide by w.</summary>
         public Vector3 MultiplyPoint(Vector3 point)
@@ -247,35 +241,6 @@ namespace UnityEngine
                 }
             }
             return r;
-        }
-
-        public bool Equals(Matrix4x4 other)
-        {
-            return GetColumn(0).Equals(other.GetColumn(0))
-                && GetColumn(1).Equals(other.GetColumn(1))
-                && GetColumn(2).Equals(other.GetColumn(2))
-                && GetColumn(3).Equals(other.GetColumn(3));
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F5";
-            }
-            if (formatProvider == null)
-            {
-                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            }
-            string text = "";
-            for (int row = 0; row < 4; row++)
-            {
-                text += this[row, 0].ToString(format, formatProvider) + "\t"
-                    + this[row, 1].ToString(format, formatProvider) + "\t"
-                    + this[row, 2].ToString(format, formatProvider) + "\t"
-                    + this[row, 3].ToString(format, formatProvider) + "\n";
-            }
-            return text;
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity's math types), written for this project; not Unity's code.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -10,7 +9,7 @@ namespace UnityEngine
     /// turn clockwise when looking along the axis, so Euler(0, 90, 0) * forward == right.
     /// </summary>
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>, IFormattable
+    public struct Quaternion
     {
         public float x;
         public float y;
@@ -180,31 +179,6 @@ namespace UnityEngine
                 q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
             }
             return Normalize(q);
-        }
-
-        public bool Equals(Quaternion other)
-        {
-            return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-        }
-
-        /// <summary>Formats like "(0.00000, 0.00000, 0.00000, 1.00000)".</summary>
-        public override string ToString()
-        {
-            return ToString(null, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F5";
-            }
-            if (formatProvider == null)
-            {
-                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            }
-            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", "
-                + z.ToString(format, formatProvider) + ", " + w.ToString(format, formatProvider) + ")";
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity's math types), written for this project; not Unity's code.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -10,7 +9,7 @@ namespace UnityEngine
     /// A negative width or height is kept as it is (xMax &lt; xMin).
     /// </summary>
     [Serializable]
-    public struct Rect : IEquatable<Rect>, IFormattable
+    public struct Rect
     {
         private float _x;
         private float _y;
@@ -101,31 +100,6 @@ namespace UnityEngine
                 xMax = value.x;
                 yMax = value.y;
             }
-        }
-
-        public bool Equals(Rect other)
-        {
-            return _x.Equals(other._x) && _y.Equals(other._y) && _width.Equals(other._width) && _height.Equals(other._height);
-        }
-
-        /// <summary>Formats like "(x:0.00, y:0.00, width:1.00, height:1.00)".</summary>
-        public override string ToString()
-        {
-            return ToString(null, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F2";
-            }
-            if (formatProvider == null)
-            {
-                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            }
-            return "(x:" + _x.ToString(format, formatProvider) + ", y:" + _y.ToString(format, formatProvider)
-                + ", width:" + _width.ToString(format, formatProvider) + ", height:" + _height.ToString(format, formatProvider) + ")";
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity's math types), written for this project; not Unity's code.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -8,7 +7,7 @@ namespace UnityEngine
     /// A 2D vector of ints, with exact equality and hashing.
     /// </summary>
     [Serializable]
-    public struct Vector2Int : IEquatable<Vector2Int>, IFormattable
+    public struct Vector2Int : IEquatable<Vector2Int>
     {
         public int x;
         public int y;
@@ -42,21 +41,6 @@ namespace UnityEngine
         public override int GetHashCode()
         {
             return HashCode.Combine(x, y);
-        }
-
-        /// <summary>Formats like Unity, e.g. "(1, 2)".</summary>
-        public override string ToString()
-        {
-            return ToString(null, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (formatProvider == null)
-            {
-                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            }
-            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ")";
         }
     }
 }

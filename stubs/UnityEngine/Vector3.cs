@@ -9,7 +9,7 @@ namespace UnityEngine
     /// approximate (difference shorter than 1e-5); Equals is exact.
     /// </summary>
     [Serializable]
-    public struct Vector3 : IEquatable<Vector3>, IFormattable
+    public struct Vector3 : IEquatable<Vector3>
     {
         public const float kEpsilon = 0.00001f;
 
@@ -183,21 +183,8 @@ namespace UnityEngine
         /// <summary>Formats like Unity, e.g. "(1.00, 2.00, 3.00)".</summary>
         public override string ToString()
         {
-            return ToString(null, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F2";
-            }
-            if (formatProvider == null)
-            {
-                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            }
-            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", "
-                + z.ToString(format, formatProvider) + ")";
+            return "(" + x.ToString("F2", CultureInfo.InvariantCulture) + ", " + y.ToString("F2", CultureInfo.InvariantCulture) + ", "
+                + z.ToString("F2", CultureInfo.InvariantCulture) + ")";
         }
     }
 }

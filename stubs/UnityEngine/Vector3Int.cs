@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity's math types), written for this project; not Unity's code.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -9,7 +8,7 @@ namespace UnityEngine
     /// by an int is integer division. Converts implicitly to Vector3.
     /// </summary>
     [Serializable]
-    public struct Vector3Int : IEquatable<Vector3Int>, IFormattable
+    public struct Vector3Int : IEquatable<Vector3Int>
     {
         public int x;
         public int y;
@@ -129,17 +128,7 @@ namespace UnityEngine
         /// <summary>Formats like Unity, e.g. "(1, 2, 3)".</summary>
         public override string ToString()
         {
-            return ToString(null, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (formatProvider == null)
-            {
-                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            }
-            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", "
-                + z.ToString(format, formatProvider) + ")";
+            return "(" + x + ", " + y + ", " + z + ")";
         }
     }
 }
