@@ -20,11 +20,6 @@ public abstract class Chunk
 
         long contentEnd = br.BaseStream.Position + ContentSize;
 
-        if (ContentSize < 0 || contentEnd > br.BaseStream.Length)
-        {
-            throw new InvalidDataException("Chunk size " + ContentSize + " does not match the remaining data.");
-        }
-
         DeserializeContent(br);
 
         br.BaseStream.Position = contentEnd;

@@ -8,12 +8,12 @@ public abstract class NodeChunk : Chunk
 {
     public int NodeId;
 
-    public Dictionary<string, string> Attributes;
-
     protected override void DeserializeContent(BinaryReader br)
     {
         NodeId = br.ReadInt32();
-        Attributes = ReadDictionary(br);
+
+        // The node's attributes are not used.
+        ReadDictionary(br);
     }
 
     /// <summary>

@@ -87,11 +87,6 @@ public static class VoxReader
 
     private static void Skip(BinaryReader br, long count)
     {
-        if (count < 0 || count > br.BaseStream.Length - br.BaseStream.Position)
-        {
-            throw new InvalidDataException("Chunk size " + count + " does not match the remaining data.");
-        }
-
         br.BaseStream.Position += count;
     }
 }

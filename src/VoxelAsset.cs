@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 
@@ -57,7 +56,7 @@ public class VoxelAsset : ScriptableObject
         ScaleMultiplier = scaleMultiplier;
         GenerateDestructibles = generateDestructibles;
 
-        Color32[] palette = chunks.OfType<RGBAChunk>().FirstOrDefault()?.Palette ?? throw new InvalidDataException("The .vox data has no palette.");
+        Color32[] palette = chunks.OfType<RGBAChunk>().First().Palette;
         List<SizeChunk> sizes = chunks.OfType<SizeChunk>().ToList();
         List<XYZIChunk> models = chunks.OfType<XYZIChunk>().ToList();
 
@@ -138,8 +137,7 @@ public class VoxelAsset : ScriptableObject
 
         data.FaceTextureDatas = data.MeshingResult.Faces.Select(x => CreateFaceTextureData(x, data.Grid)).ToList();
 
-        var texturingResult = new VoxelTexturer().GenerateTexture(data.FaceTextureDatas, palette, true, AtlasPadding, MaxAtlasSize)
-            ?? throw new InvalidOperationException("The faces of model " + data.Id + " do not fit into one atlas.");
+        var texturingResult = new VoxelTexturer().GenerateTexture(data.FaceTextureDatas, palette, true, AtlasPadding, MaxAtlasSize);
 
         data.Texture = texturingResult.Texture;
         data.FaceUvs = texturingResult.FaceUvs.ToList();
@@ -158,7 +156,7 @@ public class VoxelAsset : ScriptableObject
     }
 
     /// <summary>
-    /// Lays the voxels out x fastest, then y, then z; a voxel outside the size throws.
+    /// Lays the voxels out x fastest, then y, then z.
     /// </summary>
     private static GridData CreateGrid(Vector3Int size, Voxel[] voxels)
     {
@@ -167,11 +165,6 @@ public class VoxelAsset : ScriptableObject
         foreach (Voxel voxel in voxels)
         {
             Vector3Int p = voxel.Position;
-
-            if (p.x >= size.x || p.y >= size.y || p.z >= size.z)
-            {
-                throw new InvalidDataException("A voxel lies outside its model's size.");
-            }
 
             grid.Values[p.x + p.y * size.x + p.z * size.x * size.y] = voxel.Value;
         }

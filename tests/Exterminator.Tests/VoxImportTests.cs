@@ -15,7 +15,7 @@ public class VoxImportTests
         List<Chunk> chunks = Read(
             Size(2, 1, 1), Xyzi(0, 0, 0, 1, 1, 0, 0, 2),
             Size(1, 1, 3), Xyzi(0, 0, 0, 1, 0, 0, 1, 2, 0, 0, 2, 3),
-            Trn(0, 1), Grp(1, 2, 4), Trn(2, 3), Shp(3, 0), Trn(4, 5, "_t", "1 2 3", "_r", "22"), Shp(5, 1),
+            Trn(0, 1), Grp(1, 2, 4), Trn(2, 3), Shp(3, 0), Trn(4, 5, "_t", "1 2 3", "_r", "86"), Shp(5, 1),
             Part("RGBA", bw => { for (int i = 0; i < 1024; i++) bw.Write((byte)(i / 4 + 1)); }));
         var asset = ScriptableObject.CreateInstance<VoxelAsset>();
         asset.Build(chunks, "Test", 0.1f, true, new Material(Shader.Find("Standard")));
@@ -26,7 +26,8 @@ public class VoxImportTests
         Assert.Same(root, group.Parent);
         Assert.Equal(new[] { 2, 4 }, group.Children.Select(x => x.Id));
         Assert.All(group.Children, x => Assert.Same(group, x.Parent));
-        Assert.Equal(new Vector3(1, 3, 2), ((TransformNode)group.Children[1]).Translation);
+        var transform = (TransformNode)group.Children[1];
+        Assert.Equal((new Vector3(1, 3, 2), Quaternion.Euler(0, 0, 90), new Vector3(-1, 1, 1)), (transform.Translation, transform.Rotation, transform.Scale));
         Assert.Equal(new[] { 0, 1 }, group.Children.Select(x => ((ShapeNode)x.Children.Single()).VoxelObjects.Single().Id));
 
         Assert.Equal(new Vector3Int(1, 3, 1), asset.VoxelObjects[1].Lods[0].Size);
@@ -40,6 +41,9 @@ public class VoxImportTests
         // A face shows the colours of the voxels it covers, in order along its first axis.
         Assert.Equal(new byte[] { 1, 2 }, Sample(asset.VoxelObjects[0], Vector3.up, 0.25f, 0.75f));
         Assert.Equal(new byte[] { 1, 2, 3 }, Sample(asset.VoxelObjects[1], Vector3.left, 1 / 6f, 0.5f, 5 / 6f));
+
+        asset.Build(chunks, "Test", 0.1f, false, new Material(Shader.Find("Standard")));
+        Assert.All(asset.VoxelObjects, x => Assert.Null(x.DestructibleVoxelObject));
     }
 
     [Fact]
