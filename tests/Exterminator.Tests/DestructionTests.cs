@@ -12,6 +12,8 @@ using Xunit;
 public class DestructionTests
 {
     const float Scale = 0.25f;
+    /// <summary>By then the FallingStructure has landed and its shards are back in the pool.</summary>
+    const string AfterTheFall = "wait 4";
 
     static DestructibleVoxelObjectInstance Structure => Game.Find<DestructibleVoxelObjectInstance>("Structure");
     static VoxelObjectFractureInstance[] Shards() => Object.FindObjectsOfType<VoxelObjectFractureInstance>();
@@ -24,7 +26,7 @@ public class DestructionTests
     [Fact]
     public void AClickBreaksTheFracturesInItsSphereIntoShardsAndRebuildsMeshAndCollider()
     {
-        var game = new Game("Gameplay").Do("wait 1");
+        var game = new Game("Gameplay").Do(AfterTheFall);
         var s = Structure;
         var before = s.Fractures.ToList();
         var asset = s.DestructibleVoxelObject.Grid.ToArray();
@@ -54,7 +56,7 @@ public class DestructionTests
     [Fact]
     public void CuttingThePillarsDropsAllAboveAsDebrisAndKeepsTheBase()
     {
-        var game = new Game("Gameplay").Do("wait 1");
+        var game = new Game("Gameplay").Do(AfterTheFall);
         var s = Structure;
         var before = s.Fractures.ToList();
         // The pillars stand at voxels x, z = 1 and 6 from y = 1 to 4; each sphere takes their y 2..3.
@@ -100,7 +102,7 @@ public class DestructionTests
     [Fact]
     public void ShardsBurstSmallAtOnceOrBigOnLandingAndGoBackToThePoolAfterTheirLifetime()
     {
-        var game = new Game("Gameplay").Do("wait 1", "click 640 360");
+        var game = new Game("Gameplay").Do(AfterTheFall, "click 640 360");
         var shards = Shards();
         var small = shards.Where(x => Field<VoxelObjectFracture>(x, "_voxelObjectFracture").Positions.Count < 4).ToList();
         var big = shards.Except(small).ToList();
@@ -183,28 +185,40 @@ public class DestructionTests
         NoErrors(game);
     }
 
-    [Theory]
-    [InlineData(3f, true, true)]
-    [InlineData(1f, true, false)]
-    [InlineData(3f, false, false)]
-    public void ADynamicStructureBreaksWhereItLandsFasterThan5(float height, bool dynamic, bool breaks)
+    [Fact]
+    public void TheFallingStructureBreaksWhereItLands()
     {
-        var game = new Game("Gameplay").Do("wait 1");
-        var s = Structure;
+        var game = new Game("Gameplay").Do("wait 0");
+        var s = Game.Find<DestructibleVoxelObjectInstance>("FallingStructure");
         var before = s.Fractures.ToList();
         var collider = s.GetComponent<MeshCollider>().sharedMesh;
-        s.Dynamic = dynamic;
-        s.GetComponent<Rigidbody>().isKinematic = false;
-        s.transform.position = new Vector3(0, height, 0);
         game.Do("wait 1");
 
-        // It lands at 7.7 m/s from 3 m and 4.4 m/s from 1 m, touching the ground at (1, 0, 1).
+        // It lands at 7.7 m/s from 3 m, touching the ground at the middle of its base, (-4, 0, 0).
         Assert.Equal(0f, s.transform.position.y, 3);
         var removed = before.Except(s.Fractures).ToList();
-        Assert.Equal(breaks, removed.Count > 0);
-        Assert.All(removed, f => Assert.Contains(f.Data.Positions, p => (Centre(f, p) - new Vector3(1, 0, 1)).magnitude <= 0.5f + 0.7f * Scale));
+        Assert.NotEmpty(removed);
+        Assert.All(removed, f => Assert.Contains(f.Data.Positions, p => (Centre(f, p) + s.transform.position - new Vector3(-4, 0, 0)).magnitude <= 0.5f + 0.7f * Scale));
+        Assert.Equal(removed.Count, Shards().Length);
         Assert.Same(collider, s.GetComponent<MeshCollider>().sharedMesh);
         NoErrors(game);
+    }
+
+    [Theory]
+    [InlineData(1f, true)]
+    [InlineData(3f, false)]
+    public void AStructureStaysWholeWhenItLandsAt5OrLessOrIsNotDynamic(float height, bool dynamic)
+    {
+        var game = new Game("Gameplay");
+        var s = Game.Find<DestructibleVoxelObjectInstance>("FallingStructure");
+        s.Dynamic = dynamic;
+        s.transform.position = new Vector3(-5, height, -1);
+        game.Do("wait 1");
+
+        // From 1 m it lands at 4.4 m/s.
+        Assert.Equal(0f, s.transform.position.y, 3);
+        Assert.Equal(39, s.Fractures.Count);
+        Assert.Empty(Shards());
     }
 
     [Fact]

@@ -102,26 +102,31 @@ public class GameplayTests
     }
 
     [Fact]
-    public void HazardDropsAndHitsThePlayerAndNoHealthLoses()
+    public void HazardsDropAndHitThePlayerAndWalkingThroughAllThreeLoses()
     {
         // The key press starts play first, so the icons' reveal is over before the hit.
         var game = new Game("Gameplay").Do("press Return", "wait 0.8");
+        var lost = Count<GameplaySignals.GameOverLose>();
         var player = Game.Find<PlayerController>("Player");
         Assert.True(Game.Find<Projector>("HazardMarker").enabled);
         Assert.False(Game.IsShown("HazardBody"));
         game.Do("wait 0.3");
         Assert.False(Game.Find<Projector>("HazardMarker").enabled);
-        Assert.True(Game.IsShown("HazardBody"));
+        Assert.Equal(3, Shown("HazardBody"));
         game.Do("wait 0.5");
         Assert.Equal(3, Shown("HealthIcon(Clone)"));
 
-        game.Do("hold W 1");
+        // Straight on into the middle hazard, then along the line through the left and the right one.
+        game.Do("hold W 0.6");
         Assert.Equal(2, player.Health);
         Assert.Equal(2, Shown("HealthIcon(Clone)"));
-        Assert.False(Game.IsShown("Hazard"));
-
-        player.Hit(2);
+        Assert.Equal(2, Shown("Hazard"));
+        game.Do("hold A 0.9");
+        Assert.Equal(1, player.Health);
+        game.Do("hold D 1.6");
+        Assert.Equal(0, Shown("Hazard"));
         Assert.False(Game.IsShown("Player"));
+        Assert.Equal(1, lost());
         game.Do("wait 1");
         Assert.Equal(0, Shown("HealthIcon(Clone)"));
         Assert.False(Game.IsShown("LosePanel"));
@@ -132,17 +137,35 @@ public class GameplayTests
     }
 
     [Fact]
+    public void AHitLargerThanTheHealthLeftStopsAtZeroAndLosesOnce()
+    {
+        new Game("Gameplay").Do("wait 0.1");
+        var lost = Count<GameplaySignals.GameOverLose>();
+        var player = Game.Find<PlayerController>("Player");
+        player.Hit(5);
+        Assert.Equal((0, 1), (player.Health, lost()));
+    }
+
+    [Fact]
     public void CleansedWalksToASampledPointAndIdlesWhileTheBossScreamsAfterThreeToFiveSeconds()
     {
-        var game = new Game("Gameplay").Do("wait 2.9");
+        // Walks into the zone before the hazard drops on its way.
+        var game = new Game("Gameplay").Do("hold W 1.5", "wait 1.35");
         var boss = Game.Find<Animator>("BadBoss");
         Assert.False(boss.IsTriggerSet("Scream"));
         game.Do("wait 2.2");
         Assert.True(boss.IsTriggerSet("Scream"));
 
-        Game.Find<SpawnObjectWithParticles>("CleansedSpawner").Spawn();
-        var cleansed = Game.Find("Cleansed(Clone)");
-        var start = cleansed.transform.position;
+        // The blessing's completion spawns one at the zone's spawner (and the boss's at its own).
+        var start = Game.Find("CleansedSpawner").transform.position;
+        Input.SetKey(KeyCode.Space, true);
+        for (int i = 0; i < 120 && !Game.IsShown("Cleansed(Clone)"); i++)
+        {
+            game.Do("wait 0");
+        }
+        Input.SetKey(KeyCode.Space, false);
+        var cleansed = PlayerLoop.ActiveObjects().Where(x => x.name == "Cleansed(Clone)").OrderBy(x => Vector3.Distance(x.transform.position, start)).First();
+        Assert.Equal(start, cleansed.transform.position);
         var animator = cleansed.GetComponent<Animator>();
         var agent = cleansed.GetComponent<UnityEngine.AI.NavMeshAgent>();
 
@@ -163,6 +186,25 @@ public class GameplayTests
         Assert.True(animator.IsTriggerSet("Run"));
         Assert.NotEqual(target, agent.destination);
         Assert.All(game.Log, x => Assert.StartsWith("Log:", x));
+    }
+
+    [Fact]
+    public void TheLocationIsNotCompletedWhileAnotherBlessingObjectIsNot()
+    {
+        var game = new Game("Gameplay");
+        var located = Count<GameplaySignals.LocationCompleted>();
+        var won = Count<GameplaySignals.GameOverWin>();
+        var other = UnityEngine.Object.Instantiate(Game.Find("BlessingZone"), new Vector3(20.0f, 0.0f, 20.0f), Quaternion.identity);
+        foreach (var behaviour in other.GetComponentsInChildren<MonoBehaviour>(true))
+        {
+            Game.Find<SceneContext>("SceneContext").Container.Inject(behaviour);
+        }
+
+        game.Do("hold W 1.5", "hold Space 3.5", "wait 4");
+        Assert.True(Game.IsShown("ZoneCompleted"));
+        Assert.Equal((0, 0), (located(), won()));
+        Assert.True(Game.IsShown("BadBoss"));
+        Assert.False(Game.IsShown("WinPanel"));
     }
 
     [Fact]
