@@ -10,7 +10,20 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public float mass { get; set; } = 1f;
-        public bool isKinematic { get; set; }
+        private bool _isKinematic;
+        /// <summary>A kinematic body is not moved by Physics.Simulate and keeps no velocity.</summary>
+        public bool isKinematic
+        {
+            get => _isKinematic;
+            set
+            {
+                _isKinematic = value;
+                if (value)
+                {
+                    velocity = Vector3.zero;
+                }
+            }
+        }
         public bool useGravity { get; set; } = true;
         [field: NonSerialized] public Vector3 velocity { get; set; }
         /// <summary>Stopped on a collider; it stays until that support is gone or it is given a velocity.</summary>
