@@ -223,7 +223,7 @@ namespace UnityEngine
             var box = new Box(Vector3.positiveInfinity, Vector3.negativeInfinity);
             for (int i = 0; i < 8; i++)
             {
-                var corner = matrix.MultiplyPoint3x4(new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z));
+                var corner = matrix.MultiplyPoint(new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z));
                 box.Min = Vector3.Min(box.Min, corner);
                 box.Max = Vector3.Max(box.Max, corner);
             }

@@ -70,8 +70,8 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get => _parent is null ? localPosition : _parent.localToWorldMatrix.MultiplyPoint3x4(localPosition);
-            set => localPosition = _parent is null ? value : _parent.worldToLocalMatrix.MultiplyPoint3x4(value);
+            get => _parent is null ? localPosition : _parent.localToWorldMatrix.MultiplyPoint(localPosition);
+            set => localPosition = _parent is null ? value : _parent.worldToLocalMatrix.MultiplyPoint(value);
         }
 
         public Quaternion rotation
