@@ -1,17 +1,17 @@
 // Stand-in for UnityEngine (Unity's math types), written for this project; not Unity's code.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     /// <summary>
     /// A 3D vector of floats. Unity's world is left-handed with Y up and Z forward. == and != are
-    /// approximate (difference shorter than 1e-5); Equals is exact.
+    /// approximate (difference shorter than Tolerance); Equals is exact.
     /// </summary>
     [Serializable]
     public struct Vector3 : IEquatable<Vector3>
     {
-        public const float kEpsilon = 0.00001f;
+        /// <summary>Vectors this close count as equal, and ones this short cannot be normalized.</summary>
+        private const float Tolerance = 1e-5f;
 
         public float x;
         public float y;
@@ -24,27 +24,28 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public float this[int index]
+        /// <summary>The component on axis 0 (x), 1 (y) or 2 (z); the box physics goes through the axes with it.</summary>
+        public float this[int axis]
         {
             get
             {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
+                CheckAxis(axis);
+                return axis == 0 ? x : axis == 1 ? y : z;
             }
             set
             {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
+                CheckAxis(axis);
+                x = axis == 0 ? value : x;
+                y = axis == 1 ? value : y;
+                z = axis == 2 ? value : z;
+            }
+        }
+
+        private static void CheckAxis(int axis)
+        {
+            if (axis < 0 || axis > 2)
+            {
+                throw new IndexOutOfRangeException("a Vector3 has the axes 0 to 2, not " + axis);
             }
         }
 
@@ -74,7 +75,7 @@ namespace UnityEngine
         public static Vector3 Normalize(Vector3 value)
         {
             float length = value.magnitude;
-            if (length > kEpsilon)
+            if (length > Tolerance)
             {
                 return value / length;
             }
@@ -150,13 +151,10 @@ namespace UnityEngine
             return new Vector3(a.x / d, a.y / d, a.z / d);
         }
 
-        /// <summary>Approximate: true when the difference is shorter than kEpsilon.</summary>
+        /// <summary>Approximate: true when the vectors are less than Tolerance apart.</summary>
         public static bool operator ==(Vector3 lhs, Vector3 rhs)
         {
-            float dx = lhs.x - rhs.x;
-            float dy = lhs.y - rhs.y;
-            float dz = lhs.z - rhs.z;
-            return dx * dx + dy * dy + dz * dz < kEpsilon * kEpsilon;
+            return (lhs - rhs).sqrMagnitude < Tolerance * Tolerance;
         }
 
         public static bool operator !=(Vector3 lhs, Vector3 rhs)
@@ -178,13 +176,6 @@ namespace UnityEngine
         public override int GetHashCode()
         {
             return HashCode.Combine(x, y, z);
-        }
-
-        /// <summary>Formats like Unity, e.g. "(1.00, 2.00, 3.00)".</summary>
-        public override string ToString()
-        {
-            return "(" + x.ToString("F2", CultureInfo.InvariantCulture) + ", " + y.ToString("F2", CultureInfo.InvariantCulture) + ", "
-                + z.ToString("F2", CultureInfo.InvariantCulture) + ")";
         }
     }
 }

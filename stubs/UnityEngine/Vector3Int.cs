@@ -21,27 +21,28 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public int this[int index]
+        /// <summary>The component on axis 0 (x), 1 (y) or 2 (z).</summary>
+        public int this[int axis]
         {
             get
             {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3Int index addressed: " + index + "!");
-                }
+                CheckAxis(axis);
+                return axis == 0 ? x : axis == 1 ? y : z;
             }
             set
             {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3Int index addressed: " + index + "!");
-                }
+                CheckAxis(axis);
+                x = axis == 0 ? value : x;
+                y = axis == 1 ? value : y;
+                z = axis == 2 ? value : z;
+            }
+        }
+
+        private static void CheckAxis(int axis)
+        {
+            if (axis < 0 || axis > 2)
+            {
+                throw new IndexOutOfRangeException("a Vector3Int has the axes 0 to 2, not " + axis);
             }
         }
 
