@@ -4,12 +4,11 @@ namespace Unity.Collections
 {
     /// <summary>
     /// Lifetime hint for native containers. Here every container is backed by a managed array,
-    /// so the value is only checked for None, which cannot own memory.
+    /// so the value changes nothing.
     /// </summary>
     public enum Allocator
     {
-        None = 0,
-        TempJob = 2
+        TempJob
     }
 
     /// <summary>

@@ -1,6 +1,5 @@
 // Stand-in for Unity.Collections, written for this project; not Unity's code.
 
-using System;
 using System.Collections.Generic;
 
 namespace Unity.Collections
@@ -13,14 +12,6 @@ namespace Unity.Collections
         /// </summary>
         public static void RemoveAtSwapBack<T>(this List<T> list, int index)
         {
-            if (list == null)
-            {
-                throw new ArgumentNullException(nameof(list));
-            }
-            if ((uint)index >= (uint)list.Count)
-            {
-                throw new ArgumentOutOfRangeException(nameof(index), "Index " + index + " is out of range of '" + list.Count + "' Count.");
-            }
             int last = list.Count - 1;
             list[index] = list[last];
             list.RemoveAt(last);

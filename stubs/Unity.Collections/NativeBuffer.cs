@@ -37,12 +37,12 @@ namespace Unity.Collections
             }
         }
 
-        internal static void CheckAllocator(Allocator allocator)
+        /// <summary>Drops the items; like any use after that, freeing again throws.</summary>
+        internal void Free()
         {
-            if (allocator == Allocator.None)
-            {
-                throw new ArgumentException("Allocator.None cannot allocate a native container.", nameof(allocator));
-            }
+            _ = CheckedItems;
+            Items = null;
+            Count = 0;
         }
     }
 }

@@ -14,29 +14,18 @@ namespace Unity.Collections
 
         public NativeList(Allocator allocator)
         {
-            NativeBuffer<T>.CheckAllocator(allocator);
             _buffer = new NativeBuffer<T>(0, 0);
         }
 
         public int Length
         {
-            get { return _buffer == null ? 0 : _buffer.Count; }
+            get { return _buffer.Count; }
         }
 
         public T this[int index]
         {
-            get
-            {
-                T[] items = GetItems();
-                CheckIndex(index);
-                return items[index];
-            }
-            set
-            {
-                T[] items = GetItems();
-                CheckIndex(index);
-                items[index] = value;
-            }
+            get { return _buffer.CheckedItems[index]; }
+            set { _buffer.CheckedItems[index] = value; }
         }
 
         /// <summary>
@@ -45,11 +34,7 @@ namespace Unity.Collections
         /// </summary>
         public void ResizeUninitialized(int length)
         {
-            T[] items = GetItems();
-            if (length < 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(length), "Length must be 0 or more.");
-            }
+            T[] items = _buffer.CheckedItems;
             if (length > items.Length)
             {
                 int capacity = Math.Max(length, items.Length * 2);
@@ -66,7 +51,6 @@ namespace Unity.Collections
         /// </summary>
         public NativeArray<T> AsArray()
         {
-            GetItems();
             return new NativeArray<T>(_buffer, _buffer.Count);
         }
 
@@ -76,26 +60,7 @@ namespace Unity.Collections
         /// </summary>
         public void Dispose()
         {
-            GetItems();
-            _buffer.Items = null;
-            _buffer.Count = 0;
-        }
-
-        private T[] GetItems()
-        {
-            if (_buffer == null)
-            {
-                throw new InvalidOperationException("The NativeList has not been allocated.");
-            }
-            return _buffer.CheckedItems;
-        }
-
-        private void CheckIndex(int index)
-        {
-            if ((uint)index >= (uint)_buffer.Count)
-            {
-                throw new IndexOutOfRangeException("Index " + index + " is out of range of '" + _buffer.Count + "' Length.");
-            }
+            _buffer.Free();
         }
     }
 }

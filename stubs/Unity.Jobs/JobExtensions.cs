@@ -1,7 +1,5 @@
 // Stand-in for Unity.Jobs, written for this project; not Unity's code.
 
-using System;
-
 namespace Unity.Jobs
 {
     public static class IJobExtensions
@@ -25,10 +23,6 @@ namespace Unity.Jobs
         /// </summary>
         public static JobHandle Schedule<T>(this T jobData, int arrayLength, int innerloopBatchCount, JobHandle dependsOn = default) where T : struct, IJobParallelFor
         {
-            if (arrayLength < 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(arrayLength), "Array length must be 0 or more.");
-            }
             dependsOn.Complete();
             for (int i = 0; i < arrayLength; i++)
             {
