@@ -55,11 +55,11 @@ namespace Zenject
         {
             if (!_contracts.TryGetValue(contract, out var list))
             {
-                throw new InvalidOperationException("Unable to resolve '" + contract + "': nothing is bound to it");
+                throw new InvalidOperationException("No binding for " + contract.Name + "; bind it in an installer first.");
             }
             if (list.Count > 1)
             {
-                throw new InvalidOperationException("Found multiple matches when only one was expected for '" + contract + "'");
+                throw new InvalidOperationException(list.Count + " bindings for " + contract.Name + ", where one is needed.");
             }
             return Get(list[0]);
         }
@@ -81,7 +81,7 @@ namespace Zenject
                 var found = PlayerLoop.Roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).FirstOrDefault(binding.Type.IsInstanceOfType);
                 if (found == null)
                 {
-                    throw new InvalidOperationException("Could not find a component of type '" + binding.Type + "' in the scene");
+                    throw new InvalidOperationException("The scene holds no " + binding.Type.Name + " to bind.");
                 }
                 binding.Instance = binding.Single ? found : null;
                 return found;

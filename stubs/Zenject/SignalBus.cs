@@ -22,7 +22,7 @@ namespace Zenject
 
         public void Fire<T>(T signal)
         {
-            CheckDeclared(typeof(T), "Fired");
+            CheckDeclared(typeof(T), "fire");
             foreach (var subscription in _subscriptions.Where(s => s.Signal == typeof(T)).ToList())
             {
                 subscription.Call(signal);
@@ -56,7 +56,7 @@ namespace Zenject
 
         private void Add(Type signal, Delegate callback, Action<object> call)
         {
-            CheckDeclared(signal, "Subscribed to");
+            CheckDeclared(signal, "subscribe to");
             _subscriptions.Add((signal, callback, call));
         }
 
@@ -69,7 +69,7 @@ namespace Zenject
             }
             else if (throwIfMissing)
             {
-                throw new InvalidOperationException("Called unsubscribe for signal '" + signal.Name + "' but could not find the subscription");
+                throw new InvalidOperationException("This callback is not subscribed to " + signal.Name + ", so it cannot be unsubscribed.");
             }
         }
 
@@ -77,7 +77,7 @@ namespace Zenject
         {
             if (!_declared.Contains(signal))
             {
-                throw new InvalidOperationException(action + " undeclared signal '" + signal.Name + "'");
+                throw new InvalidOperationException("Cannot " + action + " " + signal.Name + ": no installer declared it as a signal.");
             }
         }
     }

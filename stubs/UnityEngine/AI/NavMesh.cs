@@ -59,7 +59,7 @@ namespace UnityEngine.AI
         {
             if (!isOnNavMesh)
             {
-                Debug.LogError("\"SetDestination\" can only be called on an active agent that has been placed on a NavMesh.");
+                Debug.LogError("NavMeshAgent " + name + " gets no destination: it is inactive or off the ground plane.");
                 return false;
             }
             _destination = new Vector3(target.x, 0f, target.z);
