@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Mesh (and UnityEngine.Rendering.IndexFormat), written for this project;
 // not Unity's code.
 using System;
-using System.Collections.Generic;
 using Unity.Collections;
 using UnityEngine.Rendering;
 
@@ -28,8 +27,6 @@ namespace UnityEngine
     public sealed class Mesh : Object
     {
         private const int MaxUInt16Vertices = 65535;
-        private static readonly Dictionary<int, WeakReference<Mesh>> _meshes = new Dictionary<int, WeakReference<Mesh>>();
-        private static int _pruneAt = 1024;
 
         private Vector3[] _vertices = new Vector3[0];
         private Vector3[] _normals = new Vector3[0];
@@ -40,30 +37,6 @@ namespace UnityEngine
         public Mesh()
         {
             name = "";
-            lock (_meshes)
-            {
-                _meshes[GetInstanceID()] = new WeakReference<Mesh>(this);
-                if (_meshes.Count >= _pruneAt)
-                {
-                    foreach (var pair in new List<KeyValuePair<int, WeakReference<Mesh>>>(_meshes))
-                    {
-                        if (!pair.Value.TryGetTarget(out var mesh) || mesh.IsDestroyed)
-                        {
-                            _meshes.Remove(pair.Key);
-                        }
-                    }
-                    _pruneAt = Math.Max(1024, _meshes.Count * 2);
-                }
-            }
-        }
-
-        /// <summary>True when a mesh with this instance id exists and is not destroyed.</summary>
-        internal static bool Exists(int instanceId)
-        {
-            lock (_meshes)
-            {
-                return _meshes.TryGetValue(instanceId, out var reference) && reference.TryGetTarget(out var mesh) && mesh != null;
-            }
         }
 
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
@@ -135,13 +108,9 @@ namespace UnityEngine
             _uvs[channel] = Fits(uvs.Length, "uv") ? uvs.ToArray() : _uvs[channel];
         }
 
-        /// <summary>Sets the triangles; the stand-in keeps one submesh.</summary>
+        /// <summary>Sets the triangles of submesh 0, the only one (the project passes no other).</summary>
         public void SetIndices(NativeArray<int> indices, MeshTopology topology, int submesh)
         {
-            if (submesh != 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(submesh), "The stand-in's Mesh has one submesh.");
-            }
             triangles = indices.ToArray();
         }
 

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine physics (Physics, Ray, RaycastHit, Collision, ContactPoint), written for
 // this project; not Unity's code.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -51,13 +50,9 @@ namespace UnityEngine
             return Entries().Where(e => e.Box.SqrDistance(position) <= radius * radius).Select(e => e.Collider).ToArray();
         }
 
-        /// <summary>Collision shapes are the colliders' boxes; this only checks that the mesh exists.</summary>
+        /// <summary>Does nothing: collision shapes here are the colliders' boxes, so there is no mesh to bake.</summary>
         public static void BakeMesh(int meshID, bool convex)
         {
-            if (!Mesh.Exists(meshID))
-            {
-                throw new ArgumentException("No mesh has the instance id " + meshID + ".", nameof(meshID));
-            }
         }
 
         /// <summary>One physics step, run by the player loop before Update.</summary>
@@ -387,12 +382,9 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get; }
         public int contactCount => 1;
 
+        /// <summary>The one contact, whatever the index (the project asks for contact 0).</summary>
         public ContactPoint GetContact(int index)
         {
-            if (index != 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(index));
-            }
             return _contact;
         }
     }

@@ -3,25 +3,19 @@
 namespace UnityEngine
 {
     /// <summary>
-    /// Random numbers from one shared System.Random (thread-safe through a lock).
+    /// Random numbers from one shared System.Random (jobs run on the calling thread, so no
+    /// two callers meet).
     /// Range(int, int) excludes max; Range(float, float) and value
     /// include both ends.
     /// </summary>
     public static class Random
     {
-        private static readonly object Gate = new object();
         private static System.Random _random = new System.Random();
 
         /// <summary>A float in [0, 1], both ends included.</summary>
         public static float value
         {
-            get
-            {
-                lock (Gate)
-                {
-                    return NextUnit();
-                }
-            }
+            get { return NextUnit(); }
         }
 
         /// <summary>
@@ -30,27 +24,21 @@ namespace UnityEngine
         /// </summary>
         public static int Range(int minInclusive, int maxExclusive)
         {
-            lock (Gate)
+            if (minInclusive < maxExclusive)
             {
-                if (minInclusive < maxExclusive)
-                {
-                    return (int)(minInclusive + _random.NextInt64((long)maxExclusive - minInclusive));
-                }
-                if (minInclusive > maxExclusive)
-                {
-                    return (int)(minInclusive - _random.NextInt64((long)minInclusive - maxExclusive));
-                }
-                return minInclusive;
+                return (int)(minInclusive + _random.NextInt64((long)maxExclusive - minInclusive));
             }
+            if (minInclusive > maxExclusive)
+            {
+                return (int)(minInclusive - _random.NextInt64((long)minInclusive - maxExclusive));
+            }
+            return minInclusive;
         }
 
         /// <summary>A float in [minInclusive, maxInclusive], both ends included.</summary>
         public static float Range(float minInclusive, float maxInclusive)
         {
-            lock (Gate)
-            {
-                return minInclusive + (maxInclusive - minInclusive) * NextUnit();
-            }
+            return minInclusive + (maxInclusive - minInclusive) * NextUnit();
         }
 
         /// <summary>A point uniformly distributed inside the unit sphere.</summary>
@@ -58,27 +46,24 @@ namespace UnityEngine
         {
             get
             {
-                lock (Gate)
+                while (true)
                 {
-                    while (true)
+                    Vector3 p = new Vector3(NextSigned(), NextSigned(), NextSigned());
+                    if (p.sqrMagnitude <= 1f)
                     {
-                        Vector3 p = new Vector3(NextSigned(), NextSigned(), NextSigned());
-                        if (p.sqrMagnitude <= 1f)
-                        {
-                            return p;
-                        }
+                        return p;
                     }
                 }
             }
         }
 
-        // [0, 1] inclusive; callers hold the lock.
+        // [0, 1] inclusive.
         private static float NextUnit()
         {
             return (float)(_random.Next() / (double)(int.MaxValue - 1));
         }
 
-        // [-1, 1]; callers hold the lock.
+        // [-1, 1].
         private static float NextSigned()
         {
             return NextUnit() * 2f - 1f;

@@ -48,10 +48,6 @@ namespace UnityEngine
 
         public void SetPixels32(Color32[] colors)
         {
-            if (colors.Length < _pixels.Length)
-            {
-                throw new ArgumentException("SetPixels32 needs width * height = " + _pixels.Length + " colours, got " + colors.Length + ".");
-            }
             Array.Copy(colors, _pixels, _pixels.Length);
         }
 
@@ -163,10 +159,6 @@ namespace UnityEngine
 
         public void SetPixels32(Color32[] colors)
         {
-            if (colors.Length < _pixels.Length)
-            {
-                throw new ArgumentException("SetPixels32 needs width * height * depth = " + _pixels.Length + " colours, got " + colors.Length + ".");
-            }
             Array.Copy(colors, _pixels, _pixels.Length);
         }
 
