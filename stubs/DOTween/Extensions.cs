@@ -41,6 +41,7 @@ namespace DG.Tweening
             return new Tweener(target, duration, () => start = target.alpha, t => target.alpha = start + (endValue - start) * t);
         }
 
+        /// <summary>snapping is taken and ignored: the project never snaps.</summary>
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
         {
             float start = 0.0f;
@@ -48,7 +49,6 @@ namespace DG.Tweening
             {
                 var position = target.localPosition;
                 position.y = start + (endValue - start) * t;
-                position.y = snapping ? Mathf.Round(position.y) : position.y;
                 target.localPosition = position;
             });
         }

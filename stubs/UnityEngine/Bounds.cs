@@ -21,21 +21,16 @@ namespace UnityEngine
         public Vector3 size
         {
             get { return _extents * 2f; }
-            set { _extents = value * 0.5f; }
         }
 
-        /// <summary>Setting min keeps max where it is.</summary>
         public Vector3 min
         {
             get { return _center - _extents; }
-            set { SetMinMax(value, max); }
         }
 
-        /// <summary>Setting max keeps min where it is.</summary>
         public Vector3 max
         {
             get { return _center + _extents; }
-            set { SetMinMax(min, value); }
         }
 
         public void SetMinMax(Vector3 min, Vector3 max)

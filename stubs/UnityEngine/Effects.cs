@@ -10,12 +10,12 @@ namespace UnityEngine
     {
         /// <summary>Seconds an emitted particle lives.</summary>
         private const float Lifetime = 5f;
+        private const int MaxParticles = 1000;
         [NonSerialized] private List<Particle> _particles = new List<Particle>();
-        private int _maxParticles = 1000;
 
         [field: NonSerialized] public bool isPlaying { get; private set; }
 
-        public MainModule main => new MainModule(this);
+        public MainModule main => new MainModule();
 
         public void Play()
         {
@@ -29,7 +29,7 @@ namespace UnityEngine
 
         public void Emit(EmitParams emitParams, int count)
         {
-            for (int i = 0; i < count && _particles.Count < _maxParticles; i++)
+            for (int i = 0; i < count && _particles.Count < MaxParticles; i++)
             {
                 _particles.Add(new Particle { startColor = emitParams.startColor, remainingLifetime = Lifetime });
             }
@@ -48,7 +48,7 @@ namespace UnityEngine
         {
             int count = size < 0 ? particles.Length : Math.Min(size, particles.Length);
             _particles = new List<Particle>();
-            for (int i = 0; i < count && _particles.Count < _maxParticles; i++)
+            for (int i = 0; i < count && _particles.Count < MaxParticles; i++)
             {
                 if (particles[i].remainingLifetime > 0f)
                 {
@@ -74,21 +74,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A view of the system's settings: writes go through to the system.</summary>
+        /// <summary>A view of the system's settings; the project only reads them.</summary>
         public struct MainModule
         {
-            private readonly ParticleSystem _system;
-
-            internal MainModule(ParticleSystem system)
-            {
-                _system = system;
-            }
-
-            public int maxParticles
-            {
-                get => _system._maxParticles;
-                set => _system._maxParticles = value;
-            }
+            public int maxParticles => MaxParticles;
         }
 
         public struct EmitParams

@@ -20,16 +20,12 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             transform = new Transform();
             AttachComponent(transform);
             PlayerLoop.Roots.Add(this);
-            foreach (var type in components)
-            {
-                AddComponent(type);
-            }
         }
 
         public Transform transform { get; }

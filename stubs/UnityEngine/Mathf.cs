@@ -4,8 +4,8 @@ using System;
 namespace UnityEngine
 {
     /// <summary>
-    /// Float math helpers with Unity's names and semantics (Lerp clamps t, Round rounds half to
-    /// even).
+    /// Float math helpers with Unity's names and semantics (Lerp clamps t, RoundToInt rounds half
+    /// to even).
     /// </summary>
     public static class Mathf
     {
@@ -59,12 +59,6 @@ namespace UnityEngine
                 }
             }
             return result;
-        }
-
-        /// <summary>Rounds to the nearest integer; a value halfway between goes to the even one.</summary>
-        public static float Round(float f)
-        {
-            return (float)Math.Round(f);
         }
 
         public static int FloorToInt(float f)

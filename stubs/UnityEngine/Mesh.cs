@@ -31,7 +31,7 @@ namespace UnityEngine
         private Vector3[] _vertices = new Vector3[0];
         private Vector3[] _normals = new Vector3[0];
         private Color32[] _colors = new Color32[0];
-        private Vector3[][] _uvs = new Vector3[8][];
+        private Vector3[] _uv = new Vector3[0];
         private int[] _triangles = new int[0];
 
         public Mesh()
@@ -72,11 +72,11 @@ namespace UnityEngine
             set => _colors = value == null ? new Color32[0] : Fits(value.Length, "colors32") ? (Color32[])value.Clone() : _colors;
         }
 
-        /// <summary>UV channel 0, as 2D coordinates.</summary>
+        /// <summary>UV channel 0, the only one the project fills, as 2D coordinates.</summary>
         public Vector2[] uv
         {
-            get => Array.ConvertAll(_uvs[0] ?? new Vector3[0], v => (Vector2)v);
-            set => _uvs[0] = Fits(value.Length, "uv") ? Array.ConvertAll(value, v => (Vector3)v) : _uvs[0];
+            get => Array.ConvertAll(_uv, v => (Vector2)v);
+            set => _uv = Fits(value.Length, "uv") ? Array.ConvertAll(value, v => (Vector3)v) : _uv;
         }
 
         public int[] triangles
@@ -103,9 +103,10 @@ namespace UnityEngine
             normals = inNormals.ToArray();
         }
 
+        /// <summary>Sets UV channel 0 (the project passes no other channel).</summary>
         public void SetUVs(int channel, NativeArray<Vector3> uvs)
         {
-            _uvs[channel] = Fits(uvs.Length, "uv") ? uvs.ToArray() : _uvs[channel];
+            _uv = Fits(uvs.Length, "uv") ? uvs.ToArray() : _uv;
         }
 
         /// <summary>Sets the triangles of submesh 0, the only one (the project passes no other).</summary>

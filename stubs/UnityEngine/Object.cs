@@ -24,11 +24,6 @@ namespace UnityEngine
             return _instanceId;
         }
 
-        public override string ToString()
-        {
-            return name + " (" + GetType().Name + ")";
-        }
-
         public override bool Equals(object other)
         {
             return other is Object o ? this == o : other == null && IsDestroyed;

@@ -99,10 +99,7 @@ namespace UnityEngine
                 }
                 body.Resting = false;
             }
-            if (body.useGravity)
-            {
-                body.velocity += new Vector3(0f, Gravity * deltaTime, 0f);
-            }
+            body.velocity += new Vector3(0f, Gravity * deltaTime, 0f);
             var delta = body.velocity * deltaTime;
             var hits = new List<(Entry Own, Entry Other, float Back, int Axis)>();
             float back = 0f;

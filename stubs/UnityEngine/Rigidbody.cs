@@ -24,7 +24,6 @@ namespace UnityEngine
                 }
             }
         }
-        public bool useGravity { get; set; } = true;
         [field: NonSerialized] public Vector3 velocity { get; set; }
         /// <summary>Stopped on a collider; it stays until that support is gone or it is given a velocity.</summary>
         [NonSerialized] internal bool Resting;

@@ -6,7 +6,5 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
 
         public static float time { get; internal set; }
-
-        public static int frameCount { get; internal set; }
     }
 }

@@ -32,11 +32,7 @@ namespace Zenject
         private List<IInitializable> _initializables = new List<IInitializable>();
         private List<IDisposable> _disposables = new List<IDisposable>();
 
-        public List<MonoInstaller> Installers
-        {
-            get => _monoInstallers;
-            set => _monoInstallers = value;
-        }
+        public List<MonoInstaller> Installers => _monoInstallers;
 
         public DiContainer Container => _container;
 
