@@ -52,7 +52,7 @@ namespace UnityEngine
             {
                 if (indexFormat == IndexFormat.UInt16 && value.Length > MaxUInt16Vertices)
                 {
-                    Debug.LogError("Mesh.vertices is too large: a mesh with 16-bit indices may not have more than 65535 vertices.");
+                    Debug.LogError("Mesh " + name + " keeps its vertices: " + value.Length + " are more than 16-bit indices reach; set indexFormat to UInt32.");
                     return;
                 }
                 _vertices = (Vector3[])value.Clone();
@@ -86,7 +86,7 @@ namespace UnityEngine
             {
                 if (value.Length % 3 != 0 || Array.Exists(value, i => i < 0 || i >= _vertices.Length))
                 {
-                    Debug.LogError("Failed setting triangles: the count is not a multiple of 3 or an index is out of the vertex range.");
+                    Debug.LogError("Mesh " + name + " keeps its triangles: the new indices do not come in threes or point past the vertices.");
                     return;
                 }
                 _triangles = (int[])value.Clone();
@@ -139,7 +139,7 @@ namespace UnityEngine
             {
                 return true;
             }
-            Debug.LogError("Mesh." + what + " is out of bounds: the supplied array needs to be the same size as Mesh.vertices.");
+            Debug.LogError("Mesh " + name + " keeps its " + what + ": " + length + " given for " + _vertices.Length + " vertices.");
             return false;
         }
     }
