@@ -195,9 +195,10 @@ public class GameplayTests
         var located = Count<GameplaySignals.LocationCompleted>();
         var won = Count<GameplaySignals.GameOverWin>();
         var other = UnityEngine.Object.Instantiate(Game.Find("BlessingZone"), new Vector3(20.0f, 0.0f, 20.0f), Quaternion.identity);
+        var container = Game.Find<SceneContext>("SceneContext").Container;
         foreach (var behaviour in other.GetComponentsInChildren<MonoBehaviour>(true))
         {
-            Game.Find<SceneContext>("SceneContext").Container.Inject(behaviour);
+            container.Inject(behaviour);
         }
 
         game.Do("hold W 1.5", "hold Space 3.5", "wait 4");
