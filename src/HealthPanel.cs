@@ -83,8 +83,10 @@ public sealed class HealthPanel : MonoBehaviour
 	{
 		yield return new WaitForSeconds(0.5f);
 
-		foreach (var health in _HealthObjects)
+		// By index, as a hit may remove icons between two of them.
+		for (int i = 0; i < _HealthObjects.Count; ++i)
 		{
+			var health = _HealthObjects[i];
 			health.SetActive(true);
 			health.transform.DOScale(new Vector3 { x = 1.1f, y = 1.1f, z = 1.1f }, 0.2f).
 				OnComplete(() =>

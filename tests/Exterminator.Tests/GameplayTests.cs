@@ -43,6 +43,14 @@ public class GameplayTests
             game.Do("wait 0.03");
         }
         Assert.Equal(new[] { 0, 1, 2, 3 }, counts.Distinct());
+
+        // A hit between two icons of the reveal takes the last one; the reveal goes on with the rest.
+        game = new Game("Gameplay").Do("wait 0.6");
+        Assert.Equal(1, Shown("HealthIcon(Clone)"));
+        Game.Find<PlayerController>("Player").Hit(1);
+        game.Do("wait 1");
+        Assert.Equal(2, Shown("HealthIcon(Clone)"));
+        Assert.DoesNotContain(game.Log, x => x.StartsWith("Exception"));
     }
 
     [Fact]
