@@ -612,7 +612,7 @@ public class VoxelMesher
     /// <summary>
     /// Each face becomes one quad with 4 vertices and two triangles (6 indices). For example, 10
     /// faces give 40 vertices and 60 indices. Colours are allocated only when occlusion is on, so
-    /// they stay null otherwise.
+    /// they are null otherwise, also after an earlier call with occlusion.
     /// </summary>
     private void InitializeArrays(int quadCount)
     {
@@ -623,6 +623,7 @@ public class VoxelMesher
         _triangles = new int[triLength];
         _normals = new Vector3[vertsLength];
         _uvs = new Vector2[vertsLength];
+        _colors = null;
         
         if (_perVertexAmbientOcclusion)
         {

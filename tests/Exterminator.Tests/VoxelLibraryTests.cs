@@ -121,6 +121,9 @@ public class VoxelLibraryTests
             Assert.Equal((Color32)new Color(shade / 3f, shade / 3f, shade / 3f), colors[i]);
         }
         Assert.Equal(4, seen.Count);
+
+        // The same mesher without occlusion again gives no colours, not the last call's.
+        Assert.Null(mesher.GenerateMeshData(Shapes[0].Grid, Cube, 1f, false).Colors);
     }
 
     [Fact]
