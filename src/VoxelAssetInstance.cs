@@ -12,9 +12,9 @@ public class VoxelAssetInstance : MonoBehaviour
         {
             if (collider != null)
             {
-                // Destroy takes effect at the end of the frame, so colliders still exist right
-                // after this loop.
-                Destroy(collider);
+                // Immediate, as the inspector's button also runs outside play mode, where a
+                // deferred Destroy is not allowed.
+                DestroyImmediate(collider);
             }
         }
     }

@@ -63,6 +63,15 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Destroys the object now, not at the end of the frame.</summary>
+        public static void DestroyImmediate(Object obj)
+        {
+            if (obj != null)
+            {
+                obj.DestroyNow();
+            }
+        }
+
         /// <summary>Called at the end of the frame in which Destroy was called.</summary>
         internal virtual void DestroyNow()
         {

@@ -241,8 +241,10 @@ public class DestructionTests
         var game = new Game("Gameplay").Do("wait 1", "call Level CountVertices");
         Assert.Contains("Log: " + Structure.GetComponent<MeshFilter>().sharedMesh.vertexCount, game.Log);
         Assert.Equal(new Bounds(Vector3.one, 2 * Vector3.one), Game.Find<VoxelAssetInstance>("Level").GetBounds());
-        game.Do("call Level RemovePhysics", "click 640 360");
+        // At once, with no frame run, as outside play mode.
+        Example.Program.Call(Game.Find("Level"), "RemovePhysics");
         Assert.Empty(Game.Find("Level").GetComponentsInChildren<Collider>());
+        game.Do("click 640 360");
         Assert.Equal(39, Structure.Fractures.Count);
     }
 
