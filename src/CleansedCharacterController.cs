@@ -51,10 +51,10 @@ public sealed class CleansedCharacterController : MonoBehaviour {
     _navMeshAgent.enabled = true;
     yield return null;
     while (true) {
-      // This only delays one frame and then still reads path state, so an off-mesh agent is
-      // checked again next iteration.
+      // An off-mesh agent has no path state to read, so it is checked again next frame.
       if (!_navMeshAgent.isOnNavMesh) {
         yield return null;
+        continue;
       }
 
       // Arrival means a complete path with zero distance left; Infinity shows no distance is known
