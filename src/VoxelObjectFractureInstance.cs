@@ -131,9 +131,9 @@ public class VoxelObjectFractureInstance : MonoBehaviour
         {
             SetRendererState(false);
             SetPhysicsState(false);
-            // The burst moves out along the contact normal by a quarter of the piece's scaled
-            // diagonal, so particles appear on the struck face.
-            _particleSystem.transform.position += collision.GetContact(0).normal * (_voxelObjectFracture.Size.magnitude * _scaleMultiplier * 0.25f);
+            // The burst moves out along the contact normal by a quarter of the piece's clamped,
+            // scaled diagonal, so particles appear on the struck face.
+            _particleSystem.transform.position += collision.GetContact(0).normal * (Vector3Int.Min(_voxelObjectFracture.Size, VoxelObjectFracture.MaxSize).magnitude * _scaleMultiplier * 0.25f);
             EmitParticles();
         }
     }
