@@ -30,6 +30,7 @@ public sealed class SplashPanel : MonoBehaviour
             _started = true;
             _canvasGroup.DOFade(0.0f, 0.5f).OnComplete(() =>
             {
+                _TextMesh.DOKill();
                 // The panel hides before PlayClicked fires, so the signal arrives only once the
                 // splash is gone.
                 this.gameObject.SetActive(false);
