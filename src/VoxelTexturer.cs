@@ -109,8 +109,11 @@ public class VoxelTexturer
         mosaic.filterMode = FilterMode.Point;
         // PackTextures returns null when packing fails, and then the whole result is null.
         var uvs = mosaic.PackTextures(textures.ToArray(), padding, maxTextureSize);
+        // The atlas holds copies of the pixels, so the per-face textures are freed at once.
+        textures.ForEach(x => Object.DestroyImmediate(x));
         if (uvs == null)
         {
+            Object.DestroyImmediate(mosaic);
             return null;
         }
         mosaic.Apply(false);
