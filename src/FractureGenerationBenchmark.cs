@@ -166,9 +166,10 @@ public class FractureGenerationBenchmark : MonoBehaviour
             {
                 var foo = new FullParallelDestructibleVoxelObjectGenerator();
                 var handle = foo.TestGenerate0(grid, _gridSize, Vector3Int.zero, _gridSize, 0.2f, _material);
-                // TestGenerate0 returns null for an all-empty grid, in which case .Value throws.
-                handlesArray[i] = handle.Value;
-                parallelArray[i] = foo;
+                // TestGenerate0 returns null for an all-empty grid: nothing is scheduled and there is
+                // no result to take.
+                handlesArray[i] = handle ?? default;
+                parallelArray[i] = handle.HasValue ? foo : null;
             }
 
             // Starts the queued jobs at once; CompleteAll then waits on all ten together, so they
@@ -177,11 +178,19 @@ public class FractureGenerationBenchmark : MonoBehaviour
             Unity.Jobs.JobHandle.CompleteAll(handlesArray);
             
             // GetResult builds the Mesh and frees the native buffers, so it must run after
-            // completion and once per generator. The meshes of the first nine results are never
-            // shown or destroyed.
+            // completion and once per generator. Only the last mesh is kept, and no result's own
+            // material copy is used.
             for (int i = 0; i < itemCount; i++)
             {
-                voxelObject = parallelArray[i].GetResult();
+                if (voxelObject != null)
+                {
+                    Destroy(voxelObject.Mesh);
+                }
+                voxelObject = parallelArray[i]?.GetResult();
+                if (voxelObject != null)
+                {
+                    Destroy(voxelObject.Material);
+                }
             }
             
             handlesArray.Dispose();
@@ -190,15 +199,20 @@ public class FractureGenerationBenchmark : MonoBehaviour
         {
             for(int i = 0; i < itemCount; i++)
             {
-                voxelObject = new DestructibleVoxelObjectGenerator().Generate(grid, _gridSize, 0.2f, GameObject.Instantiate(_material));
+                // Only the last mesh is kept.
+                if (voxelObject != null)
+                {
+                    Destroy(voxelObject.Mesh);
+                }
+                voxelObject = new DestructibleVoxelObjectGenerator().Generate(grid, _gridSize, 0.2f, _material);
             }
         }
         watch.Stop();
         Debug.Log("Generation: " + watch.ElapsedMilliseconds + "ms");
 
-        // voxelObject stays null if the grid was empty on the serial path, or if itemCount is
-        // zero.
-        _meshFilter.sharedMesh = voxelObject.Mesh;
+        // voxelObject stays null if the grid was empty on the parallel path; on the serial path
+        // its Mesh is null then.
+        _meshFilter.sharedMesh = voxelObject != null ? voxelObject.Mesh : null;
     }
 
     private void DestroyVoxelFracture()
