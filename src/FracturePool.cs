@@ -198,9 +198,9 @@ public class FracturePool : SceneSingleton<FracturePool>
     {
         byte[] grid = new byte[size.x * size.y * size.z];
         
-        // The + 0.5 matches the cell-centre offset used for pos below, so for size 4 the centre is
-        // 2.5, between cells 1 and 2 plus the half-cell shift.
-        Vector3 center = new Vector3(size.x * 0.5f + 0.5f, size.y * 0.5f + 0.5f, size.z * 0.5f + 0.5f);
+        // Cell centres (pos below) run from 0.5 to size - 0.5, so for size 4 the centre is 2,
+        // between cells 1 and 2.
+        Vector3 center = new Vector3(size.x * 0.5f, size.y * 0.5f, size.z * 0.5f);
         float maxDist = Mathf.Max(size.x, Mathf.Max(size.y, size.z)) * 0.5f;
         
         for (int x = 0; x < size.x; x++)
