@@ -26,8 +26,8 @@ public class DestructibleVoxelObjectGenerator
     /// Running offsets into the vertex array (steps of 4) and the triangle array (steps of 6),
     /// advanced once per quad.
     /// </summary>
-    private int _vo4i;
-    private int _to6i;
+    private int _vertexIndex;
+    private int _triangleIndex;
 
     private byte[] _grid;
     private Vector3Int _size;
@@ -85,8 +85,8 @@ public class DestructibleVoxelObjectGenerator
         // every face must be written once.
         InitializeArrays(quadCount);
 
-            _vo4i = 0;
-            _to6i = 0;
+            _vertexIndex = 0;
+            _triangleIndex = 0;
 
         for (int k = 0; k < quadCount; k++)
         {
@@ -443,18 +443,18 @@ public class DestructibleVoxelObjectGenerator
     /// </summary>
     private void CreateUVs()
     {
-        _uvs[_vo4i] = new Vector2(0, 0);
-        _uvs[_vo4i + 1] = new Vector2(1, 0);
-        _uvs[_vo4i + 2] = new Vector2(1, 1);
-        _uvs[_vo4i + 3] = new Vector2(0, 1);
+        _uvs[_vertexIndex] = new Vector2(0, 0);
+        _uvs[_vertexIndex + 1] = new Vector2(1, 0);
+        _uvs[_vertexIndex + 2] = new Vector2(1, 1);
+        _uvs[_vertexIndex + 3] = new Vector2(0, 1);
     }
 
     private void CreateNormals(Vector3 normal)
     {
-        _normals[_vo4i] = normal;
-        _normals[_vo4i + 1] = normal;
-        _normals[_vo4i + 2] = normal;
-        _normals[_vo4i + 3] = normal;
+        _normals[_vertexIndex] = normal;
+        _normals[_vertexIndex + 1] = normal;
+        _normals[_vertexIndex + 2] = normal;
+        _normals[_vertexIndex + 3] = normal;
     }
 
     /// <summary>
@@ -463,26 +463,26 @@ public class DestructibleVoxelObjectGenerator
     /// </summary>
     private void CreateVertsX(float x, float y, float z, float height, float depth)
     {
-        _vertices[_vo4i] = new Vector3(x * _scaleMultiplier, (y) * _scaleMultiplier, z * _scaleMultiplier);
-        _vertices[_vo4i + 1] = new Vector3(x * _scaleMultiplier, (y + height) * _scaleMultiplier, z * _scaleMultiplier);
-        _vertices[_vo4i + 2] = new Vector3(x * _scaleMultiplier, (y + height) * _scaleMultiplier, (z + depth) * _scaleMultiplier);
-        _vertices[_vo4i + 3] = new Vector3(x * _scaleMultiplier, y * _scaleMultiplier, (z + depth) * _scaleMultiplier);
+        _vertices[_vertexIndex] = new Vector3(x * _scaleMultiplier, (y) * _scaleMultiplier, z * _scaleMultiplier);
+        _vertices[_vertexIndex + 1] = new Vector3(x * _scaleMultiplier, (y + height) * _scaleMultiplier, z * _scaleMultiplier);
+        _vertices[_vertexIndex + 2] = new Vector3(x * _scaleMultiplier, (y + height) * _scaleMultiplier, (z + depth) * _scaleMultiplier);
+        _vertices[_vertexIndex + 3] = new Vector3(x * _scaleMultiplier, y * _scaleMultiplier, (z + depth) * _scaleMultiplier);
     }
 
     private void CreateVertsY(float x, float y, float z, float width, float depth)
     {
-        _vertices[_vo4i] = new Vector3(x * _scaleMultiplier, y * _scaleMultiplier, z * _scaleMultiplier);
-        _vertices[_vo4i + 1] = new Vector3((x + width) * _scaleMultiplier, y * _scaleMultiplier, z * _scaleMultiplier);
-        _vertices[_vo4i + 2] = new Vector3((x + width) * _scaleMultiplier, y * _scaleMultiplier, (z + depth) * _scaleMultiplier);
-        _vertices[_vo4i + 3] = new Vector3(x * _scaleMultiplier, y * _scaleMultiplier, (z + depth) * _scaleMultiplier);
+        _vertices[_vertexIndex] = new Vector3(x * _scaleMultiplier, y * _scaleMultiplier, z * _scaleMultiplier);
+        _vertices[_vertexIndex + 1] = new Vector3((x + width) * _scaleMultiplier, y * _scaleMultiplier, z * _scaleMultiplier);
+        _vertices[_vertexIndex + 2] = new Vector3((x + width) * _scaleMultiplier, y * _scaleMultiplier, (z + depth) * _scaleMultiplier);
+        _vertices[_vertexIndex + 3] = new Vector3(x * _scaleMultiplier, y * _scaleMultiplier, (z + depth) * _scaleMultiplier);
     }
 
     private void CreateVertsZ(float x, float y, float z, float width, float height)
     {
-        _vertices[_vo4i] = new Vector3(x * _scaleMultiplier, y * _scaleMultiplier, z * _scaleMultiplier);
-        _vertices[_vo4i + 1] = new Vector3((x + width) * _scaleMultiplier, y * _scaleMultiplier, z * _scaleMultiplier);
-        _vertices[_vo4i + 2] = new Vector3((x + width) * _scaleMultiplier, (y + height) * _scaleMultiplier, z * _scaleMultiplier);
-        _vertices[_vo4i + 3] = new Vector3(x * _scaleMultiplier, (y + height) * _scaleMultiplier, z * _scaleMultiplier);
+        _vertices[_vertexIndex] = new Vector3(x * _scaleMultiplier, y * _scaleMultiplier, z * _scaleMultiplier);
+        _vertices[_vertexIndex + 1] = new Vector3((x + width) * _scaleMultiplier, y * _scaleMultiplier, z * _scaleMultiplier);
+        _vertices[_vertexIndex + 2] = new Vector3((x + width) * _scaleMultiplier, (y + height) * _scaleMultiplier, z * _scaleMultiplier);
+        _vertices[_vertexIndex + 3] = new Vector3(x * _scaleMultiplier, (y + height) * _scaleMultiplier, z * _scaleMultiplier);
     }
 
 
@@ -493,12 +493,12 @@ public class DestructibleVoxelObjectGenerator
     private void CreateLeftSlice(float x, float y, float z, float height, float depth)
     {
         CreateVertsX(x, y, z, height, depth);
-        _triangles[_to6i] = _vo4i + 3;
-        _triangles[_to6i + 1] = _vo4i + 2;
-        _triangles[_to6i + 2] = _vo4i;
-        _triangles[_to6i + 3] = _vo4i + 1;
-        _triangles[_to6i + 4] = _vo4i;
-        _triangles[_to6i + 5] = _vo4i + 2;
+        _triangles[_triangleIndex] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 1] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 2] = _vertexIndex;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 4] = _vertexIndex;
+        _triangles[_triangleIndex + 5] = _vertexIndex + 2;
         CreateNormals(Vector3.left);
     }
 
@@ -506,24 +506,24 @@ public class DestructibleVoxelObjectGenerator
     {
         // The right face sits on the far side of the cell, hence x + 1.
         CreateVertsX(x + 1f, y, z, height, depth);
-        _triangles[_to6i] = _vo4i;
-        _triangles[_to6i + 1] = _vo4i + 1;
-        _triangles[_to6i + 2] = _vo4i + 3;
-        _triangles[_to6i + 3] = _vo4i + 2;
-        _triangles[_to6i + 4] = _vo4i + 3;
-        _triangles[_to6i + 5] = _vo4i + 1;
+        _triangles[_triangleIndex] = _vertexIndex;
+        _triangles[_triangleIndex + 1] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 2] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 4] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 5] = _vertexIndex + 1;
         CreateNormals(Vector3.right);
     }
 
     private void CreateDownSlice(float x, float y, float z, float width, float depth)
     {
         CreateVertsY(x, y, z, width, depth);
-        _triangles[_to6i] = _vo4i + 3;
-        _triangles[_to6i + 1] = _vo4i;
-        _triangles[_to6i + 2] = _vo4i + 2;
-        _triangles[_to6i + 3] = _vo4i + 1;
-        _triangles[_to6i + 4] = _vo4i + 2;
-        _triangles[_to6i + 5] = _vo4i;
+        _triangles[_triangleIndex] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 1] = _vertexIndex;
+        _triangles[_triangleIndex + 2] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 4] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 5] = _vertexIndex;
         CreateNormals(Vector3.down);
     }
 
@@ -531,24 +531,24 @@ public class DestructibleVoxelObjectGenerator
     {
         // The top face sits on the upper side of the cell, hence y + 1.
         CreateVertsY(x, y + 1f, z, width, depth);
-        _triangles[_to6i] = _vo4i;
-        _triangles[_to6i + 1] = _vo4i + 3;
-        _triangles[_to6i + 2] = _vo4i + 1;
-        _triangles[_to6i + 3] = _vo4i + 2;
-        _triangles[_to6i + 4] = _vo4i + 1;
-        _triangles[_to6i + 5] = _vo4i + 3;
+        _triangles[_triangleIndex] = _vertexIndex;
+        _triangles[_triangleIndex + 1] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 2] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 4] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 5] = _vertexIndex + 3;
         CreateNormals(Vector3.up);
     }
 
     private void CreateBackSlice(float x, float y, float z, float width, float height)
     {
         CreateVertsZ(x, y, z, width, height);
-        _triangles[_to6i] = _vo4i;
-        _triangles[_to6i + 1] = _vo4i + 3;
-        _triangles[_to6i + 2] = _vo4i + 2;
-        _triangles[_to6i + 3] = _vo4i + 2;
-        _triangles[_to6i + 4] = _vo4i + 1;
-        _triangles[_to6i + 5] = _vo4i;
+        _triangles[_triangleIndex] = _vertexIndex;
+        _triangles[_triangleIndex + 1] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 2] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 4] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 5] = _vertexIndex;
         CreateNormals(Vector3.back);
     }
 
@@ -556,12 +556,12 @@ public class DestructibleVoxelObjectGenerator
     {
         // The forward face sits on the far z side of the cell, hence z + 1.
         CreateVertsZ(x, y, z + 1f, width, height);
-        _triangles[_to6i] = _vo4i + 1;
-        _triangles[_to6i + 1] = _vo4i + 2;
-        _triangles[_to6i + 2] = _vo4i;
-        _triangles[_to6i + 3] = _vo4i + 3;
-        _triangles[_to6i + 4] = _vo4i;
-        _triangles[_to6i + 5] = _vo4i + 2;
+        _triangles[_triangleIndex] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 1] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 2] = _vertexIndex;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 4] = _vertexIndex;
+        _triangles[_triangleIndex + 5] = _vertexIndex + 2;
         CreateNormals(Vector3.forward);
     }
 
@@ -601,8 +601,8 @@ public class DestructibleVoxelObjectGenerator
         }
 
         CreateUVs();
-        _vo4i += 4;
-        _to6i += 6;
+        _vertexIndex += 4;
+        _triangleIndex += 6;
     }
 
     /// <summary>

@@ -13,8 +13,8 @@ public class VoxelMesher
     private int[] _triangles;
     private Vector3[] _normals;
     private Vector2[] _uvs;
-    private int _vo4i;
-    private int _to6i;
+    private int _vertexIndex;
+    private int _triangleIndex;
     private byte[] _grid;
     private Vector3Int _size;
     private float _scaleMultiplier = 0.2f;
@@ -52,8 +52,8 @@ public class VoxelMesher
         var quadCount = faces.Count;
         InitializeArrays(quadCount);
         
-        _vo4i = 0;
-        _to6i = 0;
+        _vertexIndex = 0;
+        _triangleIndex = 0;
 
         // Создание вершин, UV-развёртки и нормалей
         for (var i = 0; i < quadCount; i++)
@@ -644,10 +644,10 @@ public class VoxelMesher
     {
         // UVs span 0 to 1 over the whole quad whatever its size, so a texture stretches across a
         // merged face instead of tiling.
-        _uvs[_vo4i] = new Vector2(0f, 0f);
-        _uvs[_vo4i + 1] = new Vector2(1f, 0f);
-        _uvs[_vo4i + 2] = new Vector2(1f, 1f);
-        _uvs[_vo4i + 3] = new Vector2(0f, 1f);
+        _uvs[_vertexIndex] = new Vector2(0f, 0f);
+        _uvs[_vertexIndex + 1] = new Vector2(1f, 0f);
+        _uvs[_vertexIndex + 2] = new Vector2(1f, 1f);
+        _uvs[_vertexIndex + 3] = new Vector2(0f, 1f);
     }
     
     /// <summary>
@@ -656,10 +656,10 @@ public class VoxelMesher
     /// </summary>
     private void CreateNormals(Vector3 normal)
     {
-        _normals[_vo4i] = normal;
-        _normals[_vo4i + 1] = normal;
-        _normals[_vo4i + 2] = normal;
-        _normals[_vo4i + 3] = normal;
+        _normals[_vertexIndex] = normal;
+        _normals[_vertexIndex + 1] = normal;
+        _normals[_vertexIndex + 2] = normal;
+        _normals[_vertexIndex + 3] = normal;
     }
 
     /// <summary>
@@ -670,28 +670,28 @@ public class VoxelMesher
     {
         // Positions are in cell units, scaled by _scaleMultiplier. With 0.2, a 5-cell face spans 1
         // world unit.
-        _vertices[_vo4i] = new Vector3(x, y, z) * _scaleMultiplier;
-        _vertices[_vo4i + 1] = new Vector3(x, y + height, z) * _scaleMultiplier;
-        _vertices[_vo4i + 2] = new Vector3(x, y + height, z + depth) * _scaleMultiplier;
-        _vertices[_vo4i + 3] = new Vector3(x, y, z + depth) * _scaleMultiplier;
+        _vertices[_vertexIndex] = new Vector3(x, y, z) * _scaleMultiplier;
+        _vertices[_vertexIndex + 1] = new Vector3(x, y + height, z) * _scaleMultiplier;
+        _vertices[_vertexIndex + 2] = new Vector3(x, y + height, z + depth) * _scaleMultiplier;
+        _vertices[_vertexIndex + 3] = new Vector3(x, y, z + depth) * _scaleMultiplier;
         CreateAmbientOcclusion(ambientOcclusion);
     }
 
     private void CreateVertsY(float x, float y, float z, float width, float depth, byte ambientOcclusion)
     {
-        _vertices[_vo4i] = new Vector3(x, y, z) * _scaleMultiplier;
-        _vertices[_vo4i + 1] = new Vector3(x + width, y, z) * _scaleMultiplier;
-        _vertices[_vo4i + 2] = new Vector3(x + width, y, z + depth) * _scaleMultiplier;
-        _vertices[_vo4i + 3] = new Vector3(x, y, z + depth) * _scaleMultiplier;
+        _vertices[_vertexIndex] = new Vector3(x, y, z) * _scaleMultiplier;
+        _vertices[_vertexIndex + 1] = new Vector3(x + width, y, z) * _scaleMultiplier;
+        _vertices[_vertexIndex + 2] = new Vector3(x + width, y, z + depth) * _scaleMultiplier;
+        _vertices[_vertexIndex + 3] = new Vector3(x, y, z + depth) * _scaleMultiplier;
         CreateAmbientOcclusion(ambientOcclusion);
     }
 
     private void CreateVertsZ(float x, float y, float z, float width, float height, byte ambientOcclusion)
     {
-        _vertices[_vo4i] = new Vector3(x, y, z) * _scaleMultiplier;
-        _vertices[_vo4i + 1] = new Vector3(x + width, y, z) * _scaleMultiplier;
-        _vertices[_vo4i + 2] = new Vector3(x + width, y + height, z) * _scaleMultiplier;
-        _vertices[_vo4i + 3] = new Vector3(x, y + height, z) * _scaleMultiplier;
+        _vertices[_vertexIndex] = new Vector3(x, y, z) * _scaleMultiplier;
+        _vertices[_vertexIndex + 1] = new Vector3(x + width, y, z) * _scaleMultiplier;
+        _vertices[_vertexIndex + 2] = new Vector3(x + width, y + height, z) * _scaleMultiplier;
+        _vertices[_vertexIndex + 3] = new Vector3(x, y + height, z) * _scaleMultiplier;
         CreateAmbientOcclusion(ambientOcclusion);
     }
     
@@ -703,12 +703,12 @@ public class VoxelMesher
     {
         CreateVertsX(x, y, z, height, depth, ambientOcclusion);
 
-        _triangles[_to6i + 0] = _vo4i + 3;
-        _triangles[_to6i + 1] = _vo4i + 2;
-        _triangles[_to6i + 2] = _vo4i + 0;
-        _triangles[_to6i + 3] = _vo4i + 1;
-        _triangles[_to6i + 4] = _vo4i + 0;
-        _triangles[_to6i + 5] = _vo4i + 2;
+        _triangles[_triangleIndex + 0] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 1] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 2] = _vertexIndex + 0;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 4] = _vertexIndex + 0;
+        _triangles[_triangleIndex + 5] = _vertexIndex + 2;
         
         CreateNormals(Vector3.left);
     }
@@ -719,12 +719,12 @@ public class VoxelMesher
         // same offset on their own axes.
         CreateVertsX(x + 1, y, z, height, depth, ambientOcclusion);
 
-        _triangles[_to6i + 0] = _vo4i + 0;
-        _triangles[_to6i + 1] = _vo4i + 1;
-        _triangles[_to6i + 2] = _vo4i + 3;
-        _triangles[_to6i + 3] = _vo4i + 2;
-        _triangles[_to6i + 4] = _vo4i + 3;
-        _triangles[_to6i + 5] = _vo4i + 1;
+        _triangles[_triangleIndex + 0] = _vertexIndex + 0;
+        _triangles[_triangleIndex + 1] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 2] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 4] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 5] = _vertexIndex + 1;
         
         CreateNormals(Vector3.right);
     }
@@ -733,12 +733,12 @@ public class VoxelMesher
     {
         CreateVertsY(x, y, z, width, depth, ambientOcclusion);
 
-        _triangles[_to6i + 0] = _vo4i + 3;
-        _triangles[_to6i + 1] = _vo4i + 0;
-        _triangles[_to6i + 2] = _vo4i + 2;
-        _triangles[_to6i + 3] = _vo4i + 1;
-        _triangles[_to6i + 4] = _vo4i + 2;
-        _triangles[_to6i + 5] = _vo4i + 0;
+        _triangles[_triangleIndex + 0] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 1] = _vertexIndex + 0;
+        _triangles[_triangleIndex + 2] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 4] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 5] = _vertexIndex + 0;
         
         CreateNormals(Vector3.down);
     }
@@ -747,12 +747,12 @@ public class VoxelMesher
     {
         CreateVertsY(x, y + 1, z, width, depth, ambientOcclusion);
 
-        _triangles[_to6i + 0] = _vo4i + 0;
-        _triangles[_to6i + 1] = _vo4i + 3;
-        _triangles[_to6i + 2] = _vo4i + 1;
-        _triangles[_to6i + 3] = _vo4i + 2;
-        _triangles[_to6i + 4] = _vo4i + 1;
-        _triangles[_to6i + 5] = _vo4i + 3;
+        _triangles[_triangleIndex + 0] = _vertexIndex + 0;
+        _triangles[_triangleIndex + 1] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 2] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 4] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 5] = _vertexIndex + 3;
         
         CreateNormals(Vector3.up);
     }
@@ -761,12 +761,12 @@ public class VoxelMesher
     {
         CreateVertsZ(x, y, z, width, height, ambientOcclusion);
 
-        _triangles[_to6i + 0] = _vo4i + 0;
-        _triangles[_to6i + 1] = _vo4i + 3;
-        _triangles[_to6i + 2] = _vo4i + 2;
-        _triangles[_to6i + 3] = _vo4i + 2;
-        _triangles[_to6i + 4] = _vo4i + 1;
-        _triangles[_to6i + 5] = _vo4i + 0;
+        _triangles[_triangleIndex + 0] = _vertexIndex + 0;
+        _triangles[_triangleIndex + 1] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 2] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 4] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 5] = _vertexIndex + 0;
 
         CreateNormals(Vector3.back);
     }
@@ -775,12 +775,12 @@ public class VoxelMesher
     {
         CreateVertsZ(x, y, z + 1, width, height, ambientOcclusion);
 
-        _triangles[_to6i + 0] = _vo4i + 1;
-        _triangles[_to6i + 1] = _vo4i + 2;
-        _triangles[_to6i + 2] = _vo4i + 0;
-        _triangles[_to6i + 3] = _vo4i + 3;
-        _triangles[_to6i + 4] = _vo4i + 0;
-        _triangles[_to6i + 5] = _vo4i + 2;
+        _triangles[_triangleIndex + 0] = _vertexIndex + 1;
+        _triangles[_triangleIndex + 1] = _vertexIndex + 2;
+        _triangles[_triangleIndex + 2] = _vertexIndex + 0;
+        _triangles[_triangleIndex + 3] = _vertexIndex + 3;
+        _triangles[_triangleIndex + 4] = _vertexIndex + 0;
+        _triangles[_triangleIndex + 5] = _vertexIndex + 2;
 
         CreateNormals(Vector3.forward);
     }
@@ -817,12 +817,12 @@ public class VoxelMesher
                 break;
         }
         
-        // UVs and colours are written at the current _vo4i, so the counters must advance only
-        // after the slice and its UVs are written.
+        // UVs and colours are written at the current _vertexIndex, so the counters must advance
+        // only after the slice and its UVs are written.
         CreateUVs();
 
-        _vo4i += 4;
-        _to6i += 6;
+        _vertexIndex += 4;
+        _triangleIndex += 6;
     }
     
     private void CreateAmbientOcclusion(byte ambientOcclusion)
@@ -834,10 +834,10 @@ public class VoxelMesher
         
         // Each vertex takes its 2-bit shade from the face's packed byte, in the same 0 to 3 order
         // as the vertices.
-        _colors[_vo4i + 0] = GenerateAmbientOcclusionColor(GetAmbientOcclusion(0, ambientOcclusion));
-        _colors[_vo4i + 1] = GenerateAmbientOcclusionColor(GetAmbientOcclusion(1, ambientOcclusion));
-        _colors[_vo4i + 2] = GenerateAmbientOcclusionColor(GetAmbientOcclusion(2, ambientOcclusion));
-        _colors[_vo4i + 3] = GenerateAmbientOcclusionColor(GetAmbientOcclusion(3, ambientOcclusion));
+        _colors[_vertexIndex + 0] = GenerateAmbientOcclusionColor(GetAmbientOcclusion(0, ambientOcclusion));
+        _colors[_vertexIndex + 1] = GenerateAmbientOcclusionColor(GetAmbientOcclusion(1, ambientOcclusion));
+        _colors[_vertexIndex + 2] = GenerateAmbientOcclusionColor(GetAmbientOcclusion(2, ambientOcclusion));
+        _colors[_vertexIndex + 3] = GenerateAmbientOcclusionColor(GetAmbientOcclusion(3, ambientOcclusion));
     }
 
     /// <summary>
