@@ -109,7 +109,7 @@ public class VoxelMesher
     {
         var data = tab[Index(x, y, z)];
         var side = left ? Side.Left : Side.Right;
-        var ambientOcclusion = data.GetAmbienOcclusion(side);
+        var ambientOcclusion = data.GetAmbientOcclusion(side);
         
         // The side may already have been cleared by an earlier merge, or it may be covered by a
         // neighbour. A null result is filtered out later by GenerateFaces.
@@ -179,7 +179,7 @@ public class VoxelMesher
     {
         var data = tab[Index(x, y, z)];
         var side = down ? Side.Down : Side.Up;
-        var ambientOcclusion = data.GetAmbienOcclusion(side);
+        var ambientOcclusion = data.GetAmbientOcclusion(side);
         
         if ((data.Visibility & (byte)side) == 0)
         {
@@ -241,7 +241,7 @@ public class VoxelMesher
     {
         var data = tab[Index(x, y, z)];
         var side = back ? Side.Back : Side.Forward;
-        var ambientOcclusion = data.GetAmbienOcclusion(side);
+        var ambientOcclusion = data.GetAmbientOcclusion(side);
         
         if ((data.Visibility & (byte)side) == 0)
         {
@@ -310,7 +310,7 @@ public class VoxelMesher
             return false;
         }
 
-        var dataAmbientOcclusion = data.GetAmbienOcclusion(side);
+        var dataAmbientOcclusion = data.GetAmbientOcclusion(side);
 
         if (dataAmbientOcclusion != ambientOcclusion)
         {
@@ -408,8 +408,8 @@ public class VoxelMesher
             {
                 for (var k = 0; k < _size.z; k++)
                 {
-                    var i3 = Index(i, j, k);
-                    var value = _grid[i3];
+                    var index = Index(i, j, k);
+                    var value = _grid[index];
 
                     // Values of 0 are empty.
                     if (value <= 0)
@@ -417,7 +417,7 @@ public class VoxelMesher
                         continue;
                     }
                     
-                    ref var data = ref tab[i3];
+                    ref var data = ref tab[index];
                     data.Value = value;
 
                     // Проверка соседних элементов
@@ -469,31 +469,31 @@ public class VoxelMesher
             {
                 for (var k = 0; k < _size.z; k++)
                 {
-                    var i3 = Index(i, j, k);
+                    var index = Index(i, j, k);
                     
-                    if (_grid[i3] <= 0)
+                    if (_grid[index] <= 0)
                     {
                         continue;
                     }
                     
-                    ref var data = ref tab[i3];
+                    ref var data = ref tab[index];
                     var p = new Vector3Int(i, j, k);
 
                     if ((data.Visibility & (byte)Side.Left) != 0)
                     {
-                        data.SetAmbienOcclusion(Side.Left, 0, 
+                        data.SetAmbientOcclusion(Side.Left, 0, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, -1, 0), new Vector3Int(-1, 0, -1), new Vector3Int(-1, -1, -1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Left, 1, 
+                        data.SetAmbientOcclusion(Side.Left, 1, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, 1, 0), new Vector3Int(-1, 0, -1), new Vector3Int(-1, 1, -1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Left, 2, 
+                        data.SetAmbientOcclusion(Side.Left, 2, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, 0, 1), new Vector3Int(-1, 1, 0), new Vector3Int(-1, 1, 1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Left, 3, 
+                        data.SetAmbientOcclusion(Side.Left, 3, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, -1, 0), new Vector3Int(-1, 0, 1), new Vector3Int(-1, -1, 1),
                                 _grid, _size));
@@ -501,19 +501,19 @@ public class VoxelMesher
                     
                     if ((data.Visibility & (byte)Side.Right) != 0)
                     {
-                        data.SetAmbienOcclusion(Side.Right, 0, 
+                        data.SetAmbientOcclusion(Side.Right, 0, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, -1, 0), new Vector3Int(1, 0, -1), new Vector3Int(1, -1, -1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Right, 1, 
+                        data.SetAmbientOcclusion(Side.Right, 1, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, 1, 0), new Vector3Int(1, 0, -1), new Vector3Int(1, 1, -1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Right, 2, 
+                        data.SetAmbientOcclusion(Side.Right, 2, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, 0, 1), new Vector3Int(1, 1, 0), new Vector3Int(1, 1, 1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Right, 3, 
+                        data.SetAmbientOcclusion(Side.Right, 3, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, -1, 0), new Vector3Int(1, 0, 1), new Vector3Int(1, -1, 1),
                                 _grid, _size));
@@ -523,19 +523,19 @@ public class VoxelMesher
                     // CreateVertsY.
                     if ((data.Visibility & (byte)Side.Down) != 0)
                     {
-                        data.SetAmbienOcclusion(Side.Down, 0, 
+                        data.SetAmbientOcclusion(Side.Down, 0, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, -1, 0), new Vector3Int(0, -1, -1), new Vector3Int(-1, -1, -1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Down, 1, 
+                        data.SetAmbientOcclusion(Side.Down, 1, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, -1, 0), new Vector3Int(0, -1, -1), new Vector3Int(1, -1, -1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Down, 2, 
+                        data.SetAmbientOcclusion(Side.Down, 2, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, -1, 0), new Vector3Int(0, -1, 1), new Vector3Int(1, -1, 1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Down, 3, 
+                        data.SetAmbientOcclusion(Side.Down, 3, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, -1, 0), new Vector3Int(0, -1, 1), new Vector3Int(-1, -1, 1),
                                 _grid, _size));
@@ -543,19 +543,19 @@ public class VoxelMesher
                     
                     if ((data.Visibility & (byte)Side.Up) != 0)
                     {
-                        data.SetAmbienOcclusion(Side.Up, 0, 
+                        data.SetAmbientOcclusion(Side.Up, 0, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, 1, 0), new Vector3Int(0, 1, -1), new Vector3Int(-1, 1, -1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Up, 1, 
+                        data.SetAmbientOcclusion(Side.Up, 1, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, 1, 0), new Vector3Int(0, 1, -1), new Vector3Int(1, 1, -1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Up, 2, 
+                        data.SetAmbientOcclusion(Side.Up, 2, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, 1, 0), new Vector3Int(0, 1, 1), new Vector3Int(1, 1, 1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Up, 3, 
+                        data.SetAmbientOcclusion(Side.Up, 3, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, 1, 0), new Vector3Int(0, 1, 1), new Vector3Int(-1, 1, 1),
                                 _grid, _size));
@@ -565,19 +565,19 @@ public class VoxelMesher
                     // matching CreateVertsZ.
                     if ((data.Visibility & (byte)Side.Back) != 0)
                     {
-                        data.SetAmbienOcclusion(Side.Back, 0, 
+                        data.SetAmbientOcclusion(Side.Back, 0, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, 0, -1), new Vector3Int(0, -1, -1), new Vector3Int(-1, -1, -1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Back, 1, 
+                        data.SetAmbientOcclusion(Side.Back, 1, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, 0, -1), new Vector3Int(0, -1, -1), new Vector3Int(1, -1, -1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Back, 2, 
+                        data.SetAmbientOcclusion(Side.Back, 2, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, 0, -1), new Vector3Int(0, 1, -1), new Vector3Int(1, 1, -1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Back, 3, 
+                        data.SetAmbientOcclusion(Side.Back, 3, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, 0, -1), new Vector3Int(0, 1, -1), new Vector3Int(-1, 1, -1),
                                 _grid, _size));
@@ -585,19 +585,19 @@ public class VoxelMesher
                     
                     if ((data.Visibility & (byte)Side.Forward) != 0)
                     {
-                        data.SetAmbienOcclusion(Side.Forward, 0, 
+                        data.SetAmbientOcclusion(Side.Forward, 0, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, 0, 1), new Vector3Int(0, -1, 1), new Vector3Int(-1, -1, 1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Forward, 1, 
+                        data.SetAmbientOcclusion(Side.Forward, 1, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, 0, 1), new Vector3Int(0, -1, 1), new Vector3Int(1, -1, 1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Forward, 2, 
+                        data.SetAmbientOcclusion(Side.Forward, 2, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(1, 0, 1), new Vector3Int(0, 1, 1), new Vector3Int(1, 1, 1),
                                 _grid, _size));
-                        data.SetAmbienOcclusion(Side.Forward, 3, 
+                        data.SetAmbientOcclusion(Side.Forward, 3, 
                             CalculateVertexAmbientOcclusion(
                                 p, new Vector3Int(-1, 0, 1), new Vector3Int(0, 1, 1), new Vector3Int(-1, 1, 1),
                                 _grid, _size));
@@ -867,7 +867,7 @@ public class VoxelMesher
             Visibility &= (byte)~(byte)side;
         }
         
-        public void SetAmbienOcclusion(Side side, int vertexIndex, byte value)
+        public void SetAmbientOcclusion(Side side, int vertexIndex, byte value)
         {
             // Bit offset is slot * 8 + corner * 2. For Down (slot 2), corner 3 is bits 22 and 23.
             var index = SideToIndex(side) * 8 + vertexIndex * 2;
@@ -877,20 +877,20 @@ public class VoxelMesher
             AmbientOcclusion |= (ulong)value << index;
         }
         
-        public void SetAmbienOcclusion(Side side, byte value)
+        public void SetAmbientOcclusion(Side side, byte value)
         {
             var index = SideToIndex(side) * 8;
             AmbientOcclusion &= ~((ulong)255 << index);
             AmbientOcclusion |= (ulong)value << index;
         }
         
-        public byte GetAmbienOcclusion(Side side, int vertexIndex)
+        public byte GetAmbientOcclusion(Side side, int vertexIndex)
         {
             var index = SideToIndex(side) * 8 + vertexIndex * 2;
             return (byte)((AmbientOcclusion >> index) & 3);
         }
         
-        public byte GetAmbienOcclusion(Side side)
+        public byte GetAmbientOcclusion(Side side)
         {
             var index = SideToIndex(side) * 8;
             return (byte)((AmbientOcclusion >> index) & 255);
@@ -912,7 +912,7 @@ public class VoxelMesher
     }
     
     private byte CalculateVertexAmbientOcclusion(Vector3Int p, Vector3Int s1, Vector3Int s2, 
-        Vector3Int c, byte[] tab, Vector3Int size)
+        Vector3Int c, byte[] grid, Vector3Int size)
     {
         var side1 = (byte)0;
         var side2 = (byte)0;
@@ -923,21 +923,21 @@ public class VoxelMesher
             p.y + s1.y >= 0 && p.y + s1.y < size.y && 
             p.z + s1.z >= 0 && p.z + s1.z < size.z)
         {
-            side1 = tab[Index(p.x + s1.x, p.y + s1.y, p.z + s1.z)];
+            side1 = grid[Index(p.x + s1.x, p.y + s1.y, p.z + s1.z)];
         }
         
         if (p.x + s2.x >= 0 && p.x + s2.x < size.x && 
             p.y + s2.y >= 0 && p.y + s2.y < size.y && 
             p.z + s2.z >= 0 && p.z + s2.z < size.z)
         {
-            side2 = tab[Index(p.x + s2.x, p.y + s2.y, p.z + s2.z)];
+            side2 = grid[Index(p.x + s2.x, p.y + s2.y, p.z + s2.z)];
         }
         
         if (p.x + c.x >= 0 && p.x + c.x < size.x && 
             p.y + c.y >= 0 && p.y + c.y < size.y && 
             p.z + c.z >= 0 && p.z + c.z < size.z)
         {
-            corner = tab[Index(p.x + c.x, p.y + c.y, p.z + c.z)];
+            corner = grid[Index(p.x + c.x, p.y + c.y, p.z + c.z)];
         }
 
         return CalculateVertexAmbientOcclusionInternal(side1, side2, corner);
