@@ -170,14 +170,13 @@ public class DestructibleVoxelObjectInstance : MonoBehaviour
 
             float distance = (localToWorld.MultiplyPoint(new Vector3(center.x * ScaleMultiplier, center.y * ScaleMultiplier, center.z * ScaleMultiplier) + halfVector) - point).magnitude;
 
-            VoxelObjectFracture minMaxFracture = fracture.Data;
-            Vector3Int min = minMaxFracture.Size;
+            Vector3Int size = fracture.Data.Size;
 
-            var minScalar = Math.Max(min.x, Math.Max(min.y, min.z));
-            float minDistance = minScalar * voxelDiagonal;
+            var largestSide = Math.Max(size.x, Math.Max(size.y, size.z));
+            float maxDistance = largestSide * voxelDiagonal;
             // Quick reject: the sphere cannot reach any voxel when it is farther than the
             // fracture's largest extent times the slack.
-            if (distance > radius + minDistance)
+            if (distance > radius + maxDistance)
             {
                 continue;
             }
@@ -195,12 +194,12 @@ public class DestructibleVoxelObjectInstance : MonoBehaviour
 
 
             // Partial overlap: one voxel within reach is enough to remove the whole fracture.
-            bool got = false;
+            bool isInReach = false;
 
             var offset = fracture.Offset;
-            foreach(var tmp in fracture.Data.Positions)
+            foreach(var localPosition in fracture.Data.Positions)
             {
-                byte3 position = tmp + offset;
+                byte3 position = localPosition + offset;
 
                 distance = (localToWorld.MultiplyPoint(new Vector3(position.x, position.y, position.z) * ScaleMultiplier + halfVector) - point).magnitude;
                 if (distance > radius + voxelDiagonal)
@@ -208,11 +207,11 @@ public class DestructibleVoxelObjectInstance : MonoBehaviour
                     continue;
                 }
 
-                got = true;
+                isInReach = true;
                 break;
             }
 
-            if (got)
+            if (isInReach)
             {
                 _destroyedFractures.Add(fracture);
                 _fractures.RemoveAtSwapBack(i);
@@ -307,8 +306,8 @@ public class DestructibleVoxelObjectInstance : MonoBehaviour
         foreach (var fracture in fractures)
         {
             VoxelObjectFracture minMaxFracture = fracture.Data;
-            min = Vector3Int.Min(min, (Vector3Int)fracture.Offset);
-            max = Vector3Int.Max(max, (Vector3Int)fracture.Offset + minMaxFracture.Size);
+            min = Vector3Int.Min(min, fracture.Offset);
+            max = Vector3Int.Max(max, fracture.Offset + minMaxFracture.Size);
         }
         var sDim = max - min;
 
@@ -355,31 +354,31 @@ public class DestructibleVoxelObjectInstance : MonoBehaviour
             return;
         }
 
-        var dbgs = new GameObject("Cluster");
-        var mf = dbgs.AddComponent<MeshFilter>();
-        var mr = dbgs.AddComponent<MeshRenderer>();
+        var clusterObject = new GameObject("Cluster");
+        var mf = clusterObject.AddComponent<MeshFilter>();
+        var mr = clusterObject.AddComponent<MeshRenderer>();
 
         mf.sharedMesh = newObj.Mesh;
         mr.sharedMaterial = newObj.Material;
-        var rb = dbgs.AddComponent<Rigidbody>();
+        var rb = clusterObject.AddComponent<Rigidbody>();
         // Mass is voxel count times the cube of the scale over 0.001, the same rule
         // CreateFractures uses.
         rb.mass = fractures.Sum(x => x.Data.Positions.Count) * (ScaleMultiplier * ScaleMultiplier * ScaleMultiplier / 0.001f);
         rb.isKinematic = false;
 
-        var t = dbgs.transform;
+        var t = clusterObject.transform;
         t.SetParent(null);
         t.position = localToWorld.MultiplyPoint(new Vector3(min.x, min.y, min.z) * ScaleMultiplier);
         t.rotation = transform.rotation;
 
-        var newInstance = dbgs.AddComponent<DestructibleVoxelObjectInstance>();
+        var newInstance = clusterObject.AddComponent<DestructibleVoxelObjectInstance>();
         newInstance.Dynamic = true;
         newInstance.DestructibleVoxelObject = newObj;
         newInstance.Grid = newGrid;
         newInstance.Fractures = fractures;
         foreach (var f in fractures)
         {
-            f.AttachCollider(dbgs);
+            f.AttachCollider(clusterObject);
         }
     }
 
@@ -478,14 +477,14 @@ public class DestructibleVoxelObjectInstance : MonoBehaviour
 
             while (true)
             {
-                foreach (RuntimeVoxelObjectFracture stableFracture in q1)
+                foreach (RuntimeVoxelObjectFracture clusterFracture in q1)
                 {
-                    foreach (RuntimeVoxelObjectFracture stableFractureNeighbour in stableFracture.Neighbours)
+                    foreach (RuntimeVoxelObjectFracture clusterFractureNeighbour in clusterFracture.Neighbours)
                     {
-                        if (unvisited.Contains(stableFractureNeighbour))
+                        if (unvisited.Contains(clusterFractureNeighbour))
                         {
-                            q2.Add(stableFractureNeighbour);
-                            unvisited.Remove(stableFractureNeighbour);
+                            q2.Add(clusterFractureNeighbour);
+                            unvisited.Remove(clusterFractureNeighbour);
                         }
                     }
                 }

@@ -36,15 +36,15 @@ public class DestructibleVoxelObjectInstanceDebugView : MonoBehaviour
         foreach (var fracture in _instance.Fractures)
         {
             var boxCollider = gameObject.AddComponent<BoxCollider>();
-            var size = (Vector3Int)fracture.Data.Size;
-            var offset = (Vector3Int)fracture.Offset;
+            var size = fracture.Data.Size;
+            var offset = fracture.Offset;
 
-            var s = new Vector3(size.x, size.y, size.z) * Instance.ScaleMultiplier;
+            var boxSize = new Vector3(size.x, size.y, size.z) * Instance.ScaleMultiplier;
 
-            var o = new Vector3(offset.x + size.x * 0.5f, offset.y + size.y * 0.5f, offset.z + size.z * 0.5f) * Instance.ScaleMultiplier;
+            var boxOffset = new Vector3(offset.x + size.x * 0.5f, offset.y + size.y * 0.5f, offset.z + size.z * 0.5f) * Instance.ScaleMultiplier;
 
-            boxCollider.center = o;
-            boxCollider.size = s;
+            boxCollider.center = boxOffset;
+            boxCollider.size = boxSize;
 
             _colliders.Add(boxCollider);
         }
@@ -61,7 +61,7 @@ public class DestructibleVoxelObjectInstanceDebugView : MonoBehaviour
             fractureViewGameObject.name = "View";
             var t = fractureViewGameObject.transform;
             t.SetParent(transform);
-            var offset = (Vector3Int)fracture.Offset;
+            var offset = fracture.Offset;
             t.localPosition = new Vector3(offset.x, offset.y, offset.z) * Instance.ScaleMultiplier;
             t.localRotation = Quaternion.identity;
             t.localScale = Vector3.one;
