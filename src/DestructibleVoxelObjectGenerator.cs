@@ -48,14 +48,14 @@ public class DestructibleVoxelObjectGenerator
         filter.sharedMesh = mesh;
         mr.sharedMaterial = material;
 
-        var fracture = ScriptableObject.CreateInstance<DestructibleVoxelObject>();
-        fracture.Grid = grid;
-        fracture.Size = size;
-        fracture.ScaleMultiplier = scaleMultiplier;
-        fracture.Mesh = mesh;
-        fracture.Material = material;
+        var voxelObject = ScriptableObject.CreateInstance<DestructibleVoxelObject>();
+        voxelObject.Grid = grid;
+        voxelObject.Size = size;
+        voxelObject.ScaleMultiplier = scaleMultiplier;
+        voxelObject.Mesh = mesh;
+        voxelObject.Material = material;
 
-        return fracture;
+        return voxelObject;
     }
 
     private VoxelFractureMeshingResult GenerateMeshData(byte[] grid, Vector3Int size, float scaleMultiplier)

@@ -164,12 +164,12 @@ public class FractureGenerationBenchmark : MonoBehaviour
             var parallelArray = new FullParallelDestructibleVoxelObjectGenerator[itemCount];
             for (int i = 0; i < itemCount; i++)
             {
-                var foo = new FullParallelDestructibleVoxelObjectGenerator();
-                var handle = foo.TestGenerate0(grid, _gridSize, Vector3Int.zero, _gridSize, 0.2f, _material);
+                var generator = new FullParallelDestructibleVoxelObjectGenerator();
+                var handle = generator.TestGenerate0(grid, _gridSize, Vector3Int.zero, _gridSize, 0.2f, _material);
                 // TestGenerate0 returns null for an all-empty grid: nothing is scheduled and there is
                 // no result to take.
                 handlesArray[i] = handle ?? default;
-                parallelArray[i] = handle.HasValue ? foo : null;
+                parallelArray[i] = handle.HasValue ? generator : null;
             }
 
             // Starts the queued jobs at once; CompleteAll then waits on all ten together, so they

@@ -75,18 +75,18 @@ public class ParallelDestructibleVoxelObjectGenerator
         int maxSideLength = Mathf.Max(_size.x, _size.y, _size.z);
         // Upper bound on faces one slice can emit: twice the summed areas of the three axis
         // planes. For size 4x5x6 this is (20+24+30)*2 = 148.
-        int grain = (_size.x * _size.y + _size.x * _size.z + _size.y * _size.z) * 2;
+        int maxFaceCount = (_size.x * _size.y + _size.x * _size.z + _size.y * _size.z) * 2;
 
         // One counter per slice index. The X, Y and Z passes add into the same slot i, so the
         // buffer is sized for the longest side.
         NativeArray<int> counters = new NativeArray<int>(maxSideLength, Allocator.TempJob, NativeArrayOptions.ClearMemory);
-        NativeArray<FractureFace> faces = new NativeArray<FractureFace>(maxSideLength * grain, Allocator.TempJob);
+        NativeArray<FractureFace> faces = new NativeArray<FractureFace>(maxSideLength * maxFaceCount, Allocator.TempJob);
 
         var xJob = new GenerateOptimalFacesParallelJob
         {
             Direction = GenerateOptimalFacesParallelJob.FaceDirection.X,
             Size = _size,
-            IndexToOffsetMultiplier = grain,
+            IndexToOffsetMultiplier = maxFaceCount,
             Visibility = _parallelVisibility,
             Counters = counters,
             Faces = faces
@@ -99,7 +99,7 @@ public class ParallelDestructibleVoxelObjectGenerator
         {
             Direction = GenerateOptimalFacesParallelJob.FaceDirection.Y,
             Size = _size,
-            IndexToOffsetMultiplier = grain,
+            IndexToOffsetMultiplier = maxFaceCount,
             Visibility = _parallelVisibility,
             Counters = counters,
             Faces = faces
@@ -111,7 +111,7 @@ public class ParallelDestructibleVoxelObjectGenerator
         {
             Direction = GenerateOptimalFacesParallelJob.FaceDirection.Z,
             Size = _size,
-            IndexToOffsetMultiplier = grain,
+            IndexToOffsetMultiplier = maxFaceCount,
             Visibility = _parallelVisibility,
             Counters = counters,
             Faces = faces
@@ -124,14 +124,14 @@ public class ParallelDestructibleVoxelObjectGenerator
         var counterSum = counterArray.Sum();
         NativeArray<FractureFace> optimized = new NativeArray<FractureFace>(counterSum, Allocator.TempJob);
         int counter = 0;
-        // Compacts the per-slice regions, each starting at i * grain, into one dense array in
-        // slice order.
+        // Compacts the per-slice regions, each starting at i * maxFaceCount, into one dense array
+        // in slice order.
         for (int i = 0; i < counterArray.Length; i++)
         {
             var count = counterArray[i];
             if (count > 0)
             {
-                NativeArray<FractureFace>.Copy(faces, i * grain, optimized, counter, count);
+                NativeArray<FractureFace>.Copy(faces, i * maxFaceCount, optimized, counter, count);
                 counter += count;
             }
         }
@@ -244,8 +244,7 @@ public class ParallelDestructibleVoxelObjectGenerator
         // Position and extent of this sub-grid as fractions of the original grid. A 16-wide piece
         // at offset 32 in a 64-wide grid gives scale 0.25 and offset 0.5.
         Vector4 sizeScale = new Vector4((float)size.x / originalGridSize.x, (float)size.y / originalGridSize.y, (float)size.z / originalGridSize.z, 1);
-        var o = offset;
-        Vector4 offsetV = new Vector4((float)o.x / originalGridSize.x, (float)o.y / originalGridSize.y, (float)o.z / originalGridSize.z, 0);
+        Vector4 offsetV = new Vector4((float)offset.x / originalGridSize.x, (float)offset.y / originalGridSize.y, (float)offset.z / originalGridSize.z, 0);
         _material.SetVector("_Offset", offsetV);
         _material.SetVector("_SizeScale", sizeScale);
 
@@ -528,16 +527,16 @@ public class ParallelDestructibleVoxelObjectGenerator
         Stopwatch sw = new Stopwatch();
         sw.Start();
         int maxSideLength = Mathf.Max(_size.x, _size.y, _size.z);
-        int grain = (_size.x * _size.y + _size.x * _size.z + _size.y * _size.z) * 2;
+        int maxFaceCount = (_size.x * _size.y + _size.x * _size.z + _size.y * _size.z) * 2;
 
         NativeArray<int> counters = new NativeArray<int>(maxSideLength, Allocator.TempJob, NativeArrayOptions.ClearMemory);
-        NativeArray<FractureFace> faces = new NativeArray<FractureFace>(maxSideLength * grain, Allocator.TempJob);
+        NativeArray<FractureFace> faces = new NativeArray<FractureFace>(maxSideLength * maxFaceCount, Allocator.TempJob);
 
         var xJob = new GenerateOptimalFacesParallelJob
         {
             Direction = GenerateOptimalFacesParallelJob.FaceDirection.X,
             Size = _size,
-            IndexToOffsetMultiplier = grain,
+            IndexToOffsetMultiplier = maxFaceCount,
             Visibility = _parallelVisibility,
             Counters = counters,
             Faces = faces
@@ -549,7 +548,7 @@ public class ParallelDestructibleVoxelObjectGenerator
         {
             Direction = GenerateOptimalFacesParallelJob.FaceDirection.Y,
             Size = _size,
-            IndexToOffsetMultiplier = grain,
+            IndexToOffsetMultiplier = maxFaceCount,
             Visibility = _parallelVisibility,
             Counters = counters,
             Faces = faces
@@ -562,7 +561,7 @@ public class ParallelDestructibleVoxelObjectGenerator
         {
             Direction = GenerateOptimalFacesParallelJob.FaceDirection.Z,
             Size = _size,
-            IndexToOffsetMultiplier = grain,
+            IndexToOffsetMultiplier = maxFaceCount,
             Visibility = _parallelVisibility,
             Counters = counters,
             Faces = faces
@@ -582,7 +581,7 @@ public class ParallelDestructibleVoxelObjectGenerator
             var count = counterArray[i];
             if (count > 0)
             {
-                NativeArray<FractureFace>.Copy(faces, i * grain, optimized, counter, count);
+                NativeArray<FractureFace>.Copy(faces, i * maxFaceCount, optimized, counter, count);
                 counter += count;
             }
         }
@@ -617,7 +616,7 @@ public class ParallelDestructibleVoxelObjectGenerator
                 {
                     if (_grid[x + y * _size.x + z * _size.x * _size.y] != 0)
                     {
-                        float cell = fastNoise.GetCellular((float)x, (float)y, (float)z);
+                        float cell = fastNoise.GetCellular(x, y, z);
                         if (!tempData.ContainsKey(cell))
                         {
                             tempData.Add(cell, new List<byte3>());
