@@ -42,7 +42,6 @@ public class FracturePool : SceneSingleton<FracturePool>
     {
         // Previews only the first scale multiplier; throws if Start has not filled _meshes yet.
         float scaleMultiplier = _meshes.Keys.First();
-        var map = _meshes[scaleMultiplier];
         Vector3Int maxSize = VoxelObjectFracture.MaxSize;
         for (int x = _minSize; x <= maxSize.x; x++)
         {
@@ -190,8 +189,8 @@ public class FracturePool : SceneSingleton<FracturePool>
             size = Vector3Int.Min(size, VoxelObjectFracture.MaxSize);
         }
 
-        var array = map[size];
-        return array[Random.Range(0, array.Count)];
+        var meshes = map[size];
+        return meshes[Random.Range(0, meshes.Count)];
     }
 
     private byte[] GenerateGrid(Vector3Int size)

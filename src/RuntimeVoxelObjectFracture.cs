@@ -68,7 +68,7 @@ public class RuntimeVoxelObjectFracture
 [System.Serializable]
 public class VoxelObjectFracture
 {
-    public static Vector3Int MaxSize = new Vector3Int(6, 6, 6);
+    public static Vector3Int MaxSize = new Vector3Int(MaxSide, MaxSide, MaxSide);
     private const int MaxSide = 6;
 
     public Vector3Int Size;

@@ -104,7 +104,7 @@ public class VoxelObjectFractureInstance : MonoBehaviour
         {
             var colliderSize = new Vector3(Mathf.Max(1, size.x - ColliderSizeChange), Mathf.Max(1, size.y - ColliderSizeChange), Mathf.Max(1, size.z - ColliderSizeChange));
             _boxCollider.size = colliderSize * _scaleMultiplier;
-            _boxCollider.center = new Vector3((float)size.x, (float)size.y, (float)size.z) * (0.5f * _scaleMultiplier);
+            _boxCollider.center = new Vector3(size.x, size.y, size.z) * (0.5f * _scaleMultiplier);
         }
 
         SetPhysicsState(true);
