@@ -39,7 +39,7 @@ public class BlessingChannelingPanel : MonoBehaviour
         // Killing the running fade first stops an earlier fade from fighting the new one when
         // start and end come quickly.
         _canvasGroup.DOKill();
-        _canvasGroup.DOFade(1.0f, _animationDuration); ;
+        _canvasGroup.DOFade(1.0f, _animationDuration);
     }
 
     private void OnBlessingChannelingEnd()

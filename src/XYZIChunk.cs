@@ -22,9 +22,7 @@ public class XYZIChunk : Chunk
 
         for (int i = 0; i < VoxelCount; i++)
         {
-            Voxel voxel;
-            
-            voxel = new Voxel();
+            Voxel voxel = new Voxel();
             
             
             var position = new Vector3Int(br.ReadByte(), br.ReadByte(), br.ReadByte());
